@@ -12,9 +12,40 @@ namespace ValdeLor
     using System.Threading;
     using System.Windows.Forms;
     using Microsoft.Win32;
+    using Outlook = Microsoft.Office.Interop.Outlook;
 
     public partial class ELTETROForm : Form
     {
+        public static bool ProVersion;
+        public static Status stat = new Status();
+        public static string LogPath = "";
+        public static int LogLevel;
+        public static bool DBConnected;
+        public static bool quickSync;
+        public static Outlook.ApplicationClass objOutlook;
+        public static Outlook.NameSpace objNS;
+        public static string finalResult;
+        public static int LastFolderIndex = 0;
+        public static int LastItemIndex = 1;
+        public static string ShortUserName;
+        public static ArrayList arrApps = new ArrayList();
+        public static UserRights userRights = new UserRights();
+
+        [STAThread]
+        static void Main()
+        {
+            if (!DoFirstLoadProcedures())
+            {
+                return;
+            }
+            ConnectToDB();
+            if (IsClosing)
+            {
+                return;
+            }
+            ReadyToRoll();
+        }
+
         public static bool DoFirstLoadProcedures()
         {
             if (StaticSystem.StrToBool(GetRegValue("WriteLog")))
@@ -807,7 +838,7 @@ namespace ValdeLor
                 }
                 else
                 {
-                    if (userRights.Create_subfolder != UserRightsAnswer.No)
+                    if (userRights.Create_subfolder != RightsValues.none)
                     {
                         // Check for new folders to add to database
                         LogText("Checking for new folders to synchronise - from this user...", 2);

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Diagnostics;
 using System.Windows.Forms;
 using System.IO;
+using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace ValdeLor
 {

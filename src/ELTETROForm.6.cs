@@ -319,6 +319,7 @@ namespace ValdeLor
 				ShareName=this.cbLocation.Items[this.cbLocation.SelectedIndex].ToString();
 			SetRegValue("ShareName",ShareName);
 			SetRegValue("SyncEvery",this.upCheckPeriod.Value.ToString());
+			SetStartUp(this.cbStartUp.Checked);
 			if (FoldersLoaded)
 			{
 				int nf=StaticSystem.StrToInt(GetRegValue("NumFolders"));
@@ -775,6 +776,138 @@ namespace ValdeLor
 		private static bool ReadContact(Outlook.ContactItem contact, int ID)
 		{
 			return ReadContact(contact,ID,false);
+		}
+		private static bool ReadContact(Outlook.ContactItem contact, int ID, bool previous)
+		{
+			// Reads <ID>.dat, or the last synced copy prev<ID>.dat, with the key, IV and field
+			// order that WriteContact uses.
+			string FileName=ShareName+"\\OutlookShare\\"+(previous ? "prev" : "")+ID.ToString()+".dat";
+			try
+			{
+				Rijndael RM = Rijndael.Create();
+				ICryptoTransform tran=RM.CreateDecryptor(OLEDBAccess.GetKey(),OLEDBAccess.GetIV());
+				using (System.IO.FileStream fs=new System.IO.FileStream(FileName,System.IO.FileMode.Open,System.IO.FileAccess.Read))
+				using (CryptoStream cs=new CryptoStream(fs,tran,CryptoStreamMode.Read))
+				using (System.IO.StreamReader sr=new System.IO.StreamReader(cs))
+					RWDetails=sr.ReadToEnd();
+			}
+			catch (System.Exception ex)
+			{
+				LogText("Error reading contact details - "+ex.Message,ErrorLevel.Critical);
+				return false;
+			}
+			contact.Account=ReadENCString();
+			contact.AssistantName=ReadENCString();
+			contact.AssistantTelephoneNumber=ReadENCString();
+			contact.BillingInformation=ReadENCString();
+			contact.Body=ReadENCString();
+			contact.Business2TelephoneNumber=ReadENCString();
+			contact.BusinessAddress=ReadENCString();
+			contact.BusinessAddressCity=ReadENCString();
+			contact.BusinessAddressCountry=ReadENCString();
+			contact.BusinessAddressPostalCode=ReadENCString();
+			contact.BusinessAddressPostOfficeBox=ReadENCString();
+			contact.BusinessAddressState=ReadENCString();
+			contact.BusinessAddressStreet=ReadENCString();
+			contact.BusinessFaxNumber=ReadENCString();
+			contact.BusinessHomePage=ReadENCString();
+			contact.BusinessTelephoneNumber=ReadENCString();
+			contact.CallbackTelephoneNumber=ReadENCString();
+			contact.CarTelephoneNumber=ReadENCString();
+			contact.Categories=ReadENCString();
+			contact.Children=ReadENCString();
+			contact.Companies=ReadENCString();
+			contact.CompanyName=ReadENCString();
+			contact.ComputerNetworkName=ReadENCString();
+			contact.CustomerID=ReadENCString();
+			contact.Department=ReadENCString();
+			contact.Email1Address=ReadENCString();
+			contact.Email1AddressType=ReadENCString();
+			contact.Email2Address=ReadENCString();
+			contact.Email2AddressType=ReadENCString();
+			contact.Email3Address=ReadENCString();
+			contact.Email3AddressType=ReadENCString();
+			contact.FileAs=ReadENCString();
+			contact.FirstName=ReadENCString();
+			contact.FTPSite=ReadENCString();
+			ReadENCString();	// FullName is derived from the name fields
+			contact.GovernmentIDNumber=ReadENCString();
+			contact.Hobby=ReadENCString();
+			contact.Home2TelephoneNumber=ReadENCString();
+			contact.HomeAddress=ReadENCString();
+			contact.HomeAddressCity=ReadENCString();
+			contact.HomeAddressCountry=ReadENCString();
+			contact.HomeAddressPostalCode=ReadENCString();
+			contact.HomeAddressPostOfficeBox=ReadENCString();
+			contact.HomeAddressState=ReadENCString();
+			contact.HomeAddressStreet=ReadENCString();
+			contact.HomeFaxNumber=ReadENCString();
+			contact.HomeTelephoneNumber=ReadENCString();
+			contact.Initials=ReadENCString();
+			contact.InternetFreeBusyAddress=ReadENCString();
+			contact.ISDNNumber=ReadENCString();
+			contact.JobTitle=ReadENCString();
+			contact.Language=ReadENCString();
+			contact.LastName=ReadENCString();
+			contact.ManagerName=ReadENCString();
+			contact.MessageClass=ReadENCString();
+			contact.MiddleName=ReadENCString();
+			contact.MobileTelephoneNumber=ReadENCString();
+			contact.NetMeetingAlias=ReadENCString();
+			contact.NetMeetingServer=ReadENCString();
+			contact.NickName=ReadENCString();
+			contact.OfficeLocation=ReadENCString();
+			contact.OrganizationalIDNumber=ReadENCString();
+			contact.OtherAddress=ReadENCString();
+			contact.OtherAddressCity=ReadENCString();
+			contact.OtherAddressCountry=ReadENCString();
+			contact.OtherAddressPostalCode=ReadENCString();
+			contact.OtherAddressPostOfficeBox=ReadENCString();
+			contact.OtherAddressState=ReadENCString();
+			contact.OtherAddressStreet=ReadENCString();
+			contact.OtherFaxNumber=ReadENCString();
+			contact.OtherTelephoneNumber=ReadENCString();
+			contact.PagerNumber=ReadENCString();
+			contact.PersonalHomePage=ReadENCString();
+			contact.PrimaryTelephoneNumber=ReadENCString();
+			contact.Profession=ReadENCString();
+			contact.RadioTelephoneNumber=ReadENCString();
+			contact.ReferredBy=ReadENCString();
+			contact.Spouse=ReadENCString();
+			contact.Subject=ReadENCString();
+			contact.Suffix=ReadENCString();
+			contact.TelexNumber=ReadENCString();
+			contact.Title=ReadENCString();
+			contact.TTYTDDTelephoneNumber=ReadENCString();
+			contact.User1=ReadENCString();
+			contact.User2=ReadENCString();
+			contact.User3=ReadENCString();
+			contact.UserCertificate=ReadENCString();
+			contact.WebPage=ReadENCString();
+			contact.YomiFirstName=ReadENCString();
+			contact.YomiCompanyName=ReadENCString();
+			contact.YomiLastName=ReadENCString();
+			return true;
+		}
+		// The item's CWOSID user property holds its database UID; 0 or absent means never uploaded.
+		private static int FindCWOSID(Outlook.UserProperties props)
+		{
+			Outlook.UserProperty prop=props.Find("CWOSID",true);
+			if (prop==null || prop.Value==null)
+				return 0;
+			return StaticSystem.StrToInt(prop.Value.ToString());
+		}
+		private static void AddProps(Outlook.UserProperties props, string name, string value)
+		{
+			Outlook.UserProperty prop=props.Find(name,true);
+			if (prop==null)
+				prop=props.Add(name,Outlook.OlUserPropertyType.olText,true,Type.Missing);
+			prop.Value=value;
+		}
+		private static void SetProperties(Outlook.UserProperties props, DateTime modified, int ID)
+		{
+			AddProps(props,"CWOSID",ID.ToString());
+			AddProps(props,"CWOSModified",modified.ToString("yyyy-MM-dd HH:mm:ss"));
 		}
 	}
 }

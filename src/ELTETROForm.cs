@@ -105,7 +105,8 @@ namespace ValdeLor
 		{
 			InitializeComponent();
 			// CWD must be set before the form is built; the bitmap is loaded from that folder.
-			bmpBack = new Bitmap(CWD + "\\shortback.bmp");
+			using (FileStream fs = File.OpenRead(CWD + "\\shortback.bmp"))
+				bmpBack = new Bitmap(Image.FromStream(fs));
 			this.BackgroundImage = bmpBack;
 			tabOptions.BackgroundImage = bmpBack;
 			tabFolders.BackgroundImage = bmpBack;
@@ -302,7 +303,7 @@ namespace ValdeLor
 				ExtraName = " Read Only";
 			}
 
-			if (FTS.syncMode == SyncMode.ReadWrite)
+			if (FTS.syncMode == SyncMode.Write)
 			{
 				ExtraName = " Write Only";
 			}
@@ -602,6 +603,427 @@ namespace ValdeLor
 				}
 			}
 			base.Dispose( disposing );
+		}
+
+		#region Windows Form Designer generated code
+		/// <summary>
+		/// Required method for Designer support - do not modify
+		/// the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{
+			this.components = new System.ComponentModel.Container();
+			this.tabControl1 = new System.Windows.Forms.TabControl();
+			this.tabOptions = new System.Windows.Forms.TabPage();
+			this.label5 = new System.Windows.Forms.Label();
+			this.cbLocation = new System.Windows.Forms.ComboBox();
+			this.label2 = new System.Windows.Forms.Label();
+			this.upCheckPeriod = new System.Windows.Forms.NumericUpDown();
+			this.label3 = new System.Windows.Forms.Label();
+			this.cbStartUp = new System.Windows.Forms.CheckBox();
+			this.cbFullUpdate = new System.Windows.Forms.CheckBox();
+			this.cbSilentMode = new System.Windows.Forms.CheckBox();
+			this.cbWriteLogFile = new System.Windows.Forms.CheckBox();
+			this.tbLogFileName = new System.Windows.Forms.TextBox();
+			this.btnBrowseLog = new System.Windows.Forms.Button();
+			this.label4 = new System.Windows.Forms.Label();
+			this.cbLogLevel = new System.Windows.Forms.ComboBox();
+			this.tabFolders = new System.Windows.Forms.TabPage();
+			this.label1 = new System.Windows.Forms.Label();
+			this.treeView1 = new System.Windows.Forms.TreeView();
+			this.lblNoDatabase = new System.Windows.Forms.Label();
+			this.lblWaiting = new System.Windows.Forms.Label();
+			this.tabAdmin = new System.Windows.Forms.TabPage();
+			this.label6 = new System.Windows.Forms.Label();
+			this.cbNewLocation = new System.Windows.Forms.ComboBox();
+			this.btnCreateDatabase = new System.Windows.Forms.Button();
+			this.label7 = new System.Windows.Forms.Label();
+			this.btnAdminister = new System.Windows.Forms.Button();
+			this.btnOK = new System.Windows.Forms.Button();
+			this.btnCancel = new System.Windows.Forms.Button();
+			this.btnHelp = new System.Windows.Forms.Button();
+			this.timer1 = new System.Windows.Forms.Timer(this.components);
+			this.saveFileDialog1 = new System.Windows.Forms.SaveFileDialog();
+			((System.ComponentModel.ISupportInitialize)(this.upCheckPeriod)).BeginInit();
+			this.SuspendLayout();
+			// 
+			// tabControl1
+			// 
+			this.tabControl1.Controls.Add(this.tabOptions);
+			this.tabControl1.Controls.Add(this.tabFolders);
+			this.tabControl1.Controls.Add(this.tabAdmin);
+			this.tabControl1.Location = new System.Drawing.Point(8, 8);
+			this.tabControl1.Name = "tabControl1";
+			this.tabControl1.SelectedIndex = 0;
+			this.tabControl1.Size = new System.Drawing.Size(354, 272);
+			this.tabControl1.TabIndex = 0;
+			this.tabControl1.SelectedIndexChanged += new System.EventHandler(this.tabControl1_SelectedIndexChanged);
+			this.tabControl1.TabIndexChanged += new System.EventHandler(this.tabControl1_TabIndexChanged);
+			// 
+			// tabOptions
+			// 
+			this.tabOptions.Controls.Add(this.label5);
+			this.tabOptions.Controls.Add(this.cbLocation);
+			this.tabOptions.Controls.Add(this.label2);
+			this.tabOptions.Controls.Add(this.upCheckPeriod);
+			this.tabOptions.Controls.Add(this.label3);
+			this.tabOptions.Controls.Add(this.cbStartUp);
+			this.tabOptions.Controls.Add(this.cbFullUpdate);
+			this.tabOptions.Controls.Add(this.cbSilentMode);
+			this.tabOptions.Controls.Add(this.cbWriteLogFile);
+			this.tabOptions.Controls.Add(this.tbLogFileName);
+			this.tabOptions.Controls.Add(this.btnBrowseLog);
+			this.tabOptions.Controls.Add(this.label4);
+			this.tabOptions.Controls.Add(this.cbLogLevel);
+			this.tabOptions.Location = new System.Drawing.Point(4, 22);
+			this.tabOptions.Name = "tabOptions";
+			this.tabOptions.Size = new System.Drawing.Size(346, 246);
+			this.tabOptions.TabIndex = 0;
+			this.tabOptions.Text = "Options";
+			// 
+			// label5
+			// 
+			this.label5.BackColor = System.Drawing.Color.Transparent;
+			this.label5.Location = new System.Drawing.Point(8, 8);
+			this.label5.Name = "label5";
+			this.label5.Size = new System.Drawing.Size(328, 16);
+			this.label5.TabIndex = 0;
+			this.label5.Text = "Database location:";
+			// 
+			// cbLocation
+			// 
+			this.cbLocation.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+			this.cbLocation.Location = new System.Drawing.Point(8, 24);
+			this.cbLocation.Name = "cbLocation";
+			this.cbLocation.Size = new System.Drawing.Size(328, 21);
+			this.cbLocation.TabIndex = 1;
+			this.cbLocation.SelectedIndexChanged += new System.EventHandler(this.cbLocation_SelectedIndexChanged);
+			// 
+			// label2
+			// 
+			this.label2.BackColor = System.Drawing.Color.Transparent;
+			this.label2.Location = new System.Drawing.Point(8, 56);
+			this.label2.Name = "label2";
+			this.label2.Size = new System.Drawing.Size(104, 20);
+			this.label2.TabIndex = 2;
+			this.label2.Text = "Synchronise every";
+			this.label2.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+			// 
+			// upCheckPeriod
+			// 
+			this.upCheckPeriod.Location = new System.Drawing.Point(112, 56);
+			this.upCheckPeriod.Maximum = new System.Decimal(new int[] {
+																		  1440,
+																		  0,
+																		  0,
+																		  0});
+			this.upCheckPeriod.Minimum = new System.Decimal(new int[] {
+																		  1,
+																		  0,
+																		  0,
+																		  0});
+			this.upCheckPeriod.Name = "upCheckPeriod";
+			this.upCheckPeriod.Size = new System.Drawing.Size(56, 20);
+			this.upCheckPeriod.TabIndex = 3;
+			// 
+			// label3
+			// 
+			this.label3.BackColor = System.Drawing.Color.Transparent;
+			this.label3.Location = new System.Drawing.Point(176, 56);
+			this.label3.Name = "label3";
+			this.label3.Size = new System.Drawing.Size(64, 20);
+			this.label3.TabIndex = 4;
+			this.label3.Text = "minutes";
+			this.label3.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+			// 
+			// cbStartUp
+			// 
+			this.cbStartUp.BackColor = System.Drawing.Color.Transparent;
+			this.cbStartUp.Location = new System.Drawing.Point(8, 84);
+			this.cbStartUp.Name = "cbStartUp";
+			this.cbStartUp.Size = new System.Drawing.Size(328, 20);
+			this.cbStartUp.TabIndex = 5;
+			this.cbStartUp.Text = "Start with Windows";
+			// 
+			// cbFullUpdate
+			// 
+			this.cbFullUpdate.BackColor = System.Drawing.Color.Transparent;
+			this.cbFullUpdate.Location = new System.Drawing.Point(8, 106);
+			this.cbFullUpdate.Name = "cbFullUpdate";
+			this.cbFullUpdate.Size = new System.Drawing.Size(328, 20);
+			this.cbFullUpdate.TabIndex = 6;
+			this.cbFullUpdate.Text = "Full update at next synchronisation";
+			// 
+			// cbSilentMode
+			// 
+			this.cbSilentMode.BackColor = System.Drawing.Color.Transparent;
+			this.cbSilentMode.Location = new System.Drawing.Point(8, 128);
+			this.cbSilentMode.Name = "cbSilentMode";
+			this.cbSilentMode.Size = new System.Drawing.Size(328, 20);
+			this.cbSilentMode.TabIndex = 7;
+			this.cbSilentMode.Text = "Silent mode (ignore errors)";
+			// 
+			// cbWriteLogFile
+			// 
+			this.cbWriteLogFile.BackColor = System.Drawing.Color.Transparent;
+			this.cbWriteLogFile.Location = new System.Drawing.Point(8, 156);
+			this.cbWriteLogFile.Name = "cbWriteLogFile";
+			this.cbWriteLogFile.Size = new System.Drawing.Size(328, 20);
+			this.cbWriteLogFile.TabIndex = 8;
+			this.cbWriteLogFile.Text = "Write log file";
+			this.cbWriteLogFile.CheckedChanged += new System.EventHandler(this.cbWriteLogFile_CheckedChanged);
+			// 
+			// tbLogFileName
+			// 
+			this.tbLogFileName.Location = new System.Drawing.Point(8, 180);
+			this.tbLogFileName.Name = "tbLogFileName";
+			this.tbLogFileName.Size = new System.Drawing.Size(296, 20);
+			this.tbLogFileName.TabIndex = 9;
+			// 
+			// btnBrowseLog
+			// 
+			this.btnBrowseLog.Location = new System.Drawing.Point(304, 179);
+			this.btnBrowseLog.Name = "btnBrowseLog";
+			this.btnBrowseLog.Size = new System.Drawing.Size(32, 22);
+			this.btnBrowseLog.TabIndex = 10;
+			this.btnBrowseLog.Text = "...";
+			this.btnBrowseLog.Click += new System.EventHandler(this.btnBrowseLog_Click);
+			// 
+			// label4
+			// 
+			this.label4.BackColor = System.Drawing.Color.Transparent;
+			this.label4.Location = new System.Drawing.Point(8, 210);
+			this.label4.Name = "label4";
+			this.label4.Size = new System.Drawing.Size(64, 21);
+			this.label4.TabIndex = 11;
+			this.label4.Text = "Log level:";
+			this.label4.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+			// 
+			// cbLogLevel
+			// 
+			this.cbLogLevel.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+			this.cbLogLevel.Items.AddRange(new object[] {
+															"Errors",
+															"Summary",
+															"Detail",
+															"Actions",
+															"Debug"});
+			this.cbLogLevel.Location = new System.Drawing.Point(72, 210);
+			this.cbLogLevel.Name = "cbLogLevel";
+			this.cbLogLevel.Size = new System.Drawing.Size(120, 21);
+			this.cbLogLevel.TabIndex = 12;
+			// 
+			// tabFolders
+			// 
+			this.tabFolders.Controls.Add(this.label1);
+			this.tabFolders.Controls.Add(this.treeView1);
+			this.tabFolders.Controls.Add(this.lblNoDatabase);
+			this.tabFolders.Controls.Add(this.lblWaiting);
+			this.tabFolders.Location = new System.Drawing.Point(4, 22);
+			this.tabFolders.Name = "tabFolders";
+			this.tabFolders.Size = new System.Drawing.Size(346, 246);
+			this.tabFolders.TabIndex = 1;
+			this.tabFolders.Text = "Folders";
+			// 
+			// label1
+			// 
+			this.label1.BackColor = System.Drawing.Color.Transparent;
+			this.label1.Location = new System.Drawing.Point(8, 8);
+			this.label1.Name = "label1";
+			this.label1.Size = new System.Drawing.Size(328, 16);
+			this.label1.TabIndex = 0;
+			this.label1.Text = "Tick the Outlook folders to share:";
+			// 
+			// treeView1
+			// 
+			this.treeView1.CheckBoxes = true;
+			this.treeView1.Location = new System.Drawing.Point(8, 28);
+			this.treeView1.Name = "treeView1";
+			this.treeView1.Size = new System.Drawing.Size(328, 210);
+			this.treeView1.TabIndex = 1;
+			this.treeView1.BeforeCheck += new System.Windows.Forms.TreeViewCancelEventHandler(this.treeView1_BeforeCheck);
+			this.treeView1.AfterCheck += new System.Windows.Forms.TreeViewEventHandler(this.treeView1_AfterCheck);
+			// 
+			// lblNoDatabase
+			// 
+			this.lblNoDatabase.BackColor = System.Drawing.Color.Transparent;
+			this.lblNoDatabase.Location = new System.Drawing.Point(8, 28);
+			this.lblNoDatabase.Name = "lblNoDatabase";
+			this.lblNoDatabase.Size = new System.Drawing.Size(328, 32);
+			this.lblNoDatabase.TabIndex = 2;
+			this.lblNoDatabase.Text = "No database has been selected. Choose the database location on the Options tab.";
+			this.lblNoDatabase.Visible = false;
+			// 
+			// lblWaiting
+			// 
+			this.lblWaiting.BackColor = System.Drawing.Color.Transparent;
+			this.lblWaiting.Location = new System.Drawing.Point(8, 28);
+			this.lblWaiting.Name = "lblWaiting";
+			this.lblWaiting.Size = new System.Drawing.Size(328, 16);
+			this.lblWaiting.TabIndex = 3;
+			this.lblWaiting.Text = "Loading folders, please wait...";
+			this.lblWaiting.Visible = false;
+			// 
+			// tabAdmin
+			// 
+			this.tabAdmin.Controls.Add(this.label6);
+			this.tabAdmin.Controls.Add(this.cbNewLocation);
+			this.tabAdmin.Controls.Add(this.btnCreateDatabase);
+			this.tabAdmin.Controls.Add(this.label7);
+			this.tabAdmin.Controls.Add(this.btnAdminister);
+			this.tabAdmin.Location = new System.Drawing.Point(4, 22);
+			this.tabAdmin.Name = "tabAdmin";
+			this.tabAdmin.Size = new System.Drawing.Size(346, 246);
+			this.tabAdmin.TabIndex = 2;
+			this.tabAdmin.Text = "Administration";
+			// 
+			// label6
+			// 
+			this.label6.BackColor = System.Drawing.Color.Transparent;
+			this.label6.Location = new System.Drawing.Point(8, 8);
+			this.label6.Name = "label6";
+			this.label6.Size = new System.Drawing.Size(328, 16);
+			this.label6.TabIndex = 0;
+			this.label6.Text = "Create a new database on:";
+			// 
+			// cbNewLocation
+			// 
+			this.cbNewLocation.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+			this.cbNewLocation.Location = new System.Drawing.Point(8, 24);
+			this.cbNewLocation.Name = "cbNewLocation";
+			this.cbNewLocation.Size = new System.Drawing.Size(328, 21);
+			this.cbNewLocation.TabIndex = 1;
+			this.cbNewLocation.SelectedIndexChanged += new System.EventHandler(this.cbNewLocation_SelectedIndexChanged);
+			// 
+			// btnCreateDatabase
+			// 
+			this.btnCreateDatabase.Enabled = false;
+			this.btnCreateDatabase.Location = new System.Drawing.Point(8, 52);
+			this.btnCreateDatabase.Name = "btnCreateDatabase";
+			this.btnCreateDatabase.Size = new System.Drawing.Size(120, 28);
+			this.btnCreateDatabase.TabIndex = 2;
+			this.btnCreateDatabase.Text = "Create database";
+			this.btnCreateDatabase.Click += new System.EventHandler(this.btnCreateDatabase_Click);
+			// 
+			// label7
+			// 
+			this.label7.BackColor = System.Drawing.Color.Transparent;
+			this.label7.Location = new System.Drawing.Point(8, 100);
+			this.label7.Name = "label7";
+			this.label7.Size = new System.Drawing.Size(328, 32);
+			this.label7.TabIndex = 3;
+			this.label7.Text = "Users, rights and deleted items of the selected database (administrators only):";
+			// 
+			// btnAdminister
+			// 
+			this.btnAdminister.Enabled = false;
+			this.btnAdminister.Location = new System.Drawing.Point(8, 136);
+			this.btnAdminister.Name = "btnAdminister";
+			this.btnAdminister.Size = new System.Drawing.Size(120, 28);
+			this.btnAdminister.TabIndex = 4;
+			this.btnAdminister.Text = "Administer";
+			this.btnAdminister.Click += new System.EventHandler(this.btnAdminister_Click);
+			// 
+			// btnOK
+			// 
+			this.btnOK.DialogResult = System.Windows.Forms.DialogResult.OK;
+			this.btnOK.Location = new System.Drawing.Point(184, 288);
+			this.btnOK.Name = "btnOK";
+			this.btnOK.Size = new System.Drawing.Size(84, 32);
+			this.btnOK.TabIndex = 1;
+			this.btnOK.Text = "OK";
+			this.btnOK.Click += new System.EventHandler(this.btnOK_Click);
+			// 
+			// btnCancel
+			// 
+			this.btnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+			this.btnCancel.Location = new System.Drawing.Point(278, 288);
+			this.btnCancel.Name = "btnCancel";
+			this.btnCancel.Size = new System.Drawing.Size(84, 32);
+			this.btnCancel.TabIndex = 2;
+			this.btnCancel.Text = "Cancel";
+			// 
+			// btnHelp
+			// 
+			this.btnHelp.Location = new System.Drawing.Point(8, 288);
+			this.btnHelp.Name = "btnHelp";
+			this.btnHelp.Size = new System.Drawing.Size(84, 32);
+			this.btnHelp.TabIndex = 3;
+			this.btnHelp.Text = "Help";
+			this.btnHelp.Click += new System.EventHandler(this.btnHelp_Click);
+			// 
+			// timer1
+			// 
+			this.timer1.Tick += new System.EventHandler(this.timer1_Tick);
+			// 
+			// saveFileDialog1
+			// 
+			this.saveFileDialog1.Filter = "Log files (*.log)|*.log|All files (*.*)|*.*";
+			this.saveFileDialog1.OverwritePrompt = false;
+			// 
+			// ELTETROForm
+			// 
+			this.AcceptButton = this.btnOK;
+			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
+			this.CancelButton = this.btnCancel;
+			this.ClientSize = new System.Drawing.Size(370, 327);
+			this.Controls.Add(this.tabControl1);
+			this.Controls.Add(this.btnOK);
+			this.Controls.Add(this.btnCancel);
+			this.Controls.Add(this.btnHelp);
+			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
+			this.MaximizeBox = false;
+			this.MinimizeBox = false;
+			this.Name = "ELTETROForm";
+			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
+			this.Text = "Fabrikam Outlook Share ";
+			this.Load += new System.EventHandler(this.ELTETROForm_Load);
+			((System.ComponentModel.ISupportInitialize)(this.upCheckPeriod)).EndInit();
+			this.ResumeLayout(false);
+		}
+		#endregion
+
+		private void cbWriteLogFile_CheckedChanged(object sender, System.EventArgs e)
+		{
+			tbLogFileName.Enabled = cbWriteLogFile.Checked;
+			btnBrowseLog.Enabled = cbWriteLogFile.Checked;
+			cbLogLevel.Enabled = cbWriteLogFile.Checked;
+		}
+
+		private void btnBrowseLog_Click(object sender, System.EventArgs e)
+		{
+			saveFileDialog1.FileName = tbLogFileName.Text;
+			if (saveFileDialog1.ShowDialog() == DialogResult.OK)
+			{
+				tbLogFileName.Text = saveFileDialog1.FileName;
+			}
+		}
+
+		private void timer1_Tick(object sender, System.EventArgs e)
+		{
+			timer1.Enabled = false;
+			LoadFoldersList();
+		}
+
+		private void btnAdminister_Click(object sender, System.EventArgs e)
+		{
+			if (userRights.Admin != RightsValues.any) return;
+
+			if (!OLEDBAccess.OpenConnection(tempShareName + "\\OutlookShare\\valdelor.mdb"))
+			{
+				MessageBox.Show("Unable to open the database on '" + tempShareName + "'.", "Database error");
+				return;
+			}
+			// Administer is told who is using it, so that it does not offer to delete that user.
+			int uid = OLEDBAccess.GetSingleInt("SELECT UID FROM Users WHERE User = ?", System.Environment.MachineName + "/" + System.Environment.UserName);
+			Administer a = new Administer();
+			a.UserID = uid;
+			a.ShowDialog();
+		}
+
+		private void btnHelp_Click(object sender, System.EventArgs e)
+		{
+			ViewHelp(sender, e);
 		}
 
 	}
