@@ -76,7 +76,7 @@ namespace ValdeLor
 			this.lblLatestVersion.Name = "lblLatestVersion";
 			this.lblLatestVersion.Size = new System.Drawing.Size(304, 20);
 			this.lblLatestVersion.TabIndex = 1;
-			this.lblLatestVersion.Text = "Latest version:";
+			this.lblLatestVersion.Text = "";
 			this.lblLatestVersion.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
 			// 
 			// lblResult
