@@ -3,7 +3,8 @@
  * WNetEnumResource, WNetCloseEnum), for running the program on Linux under Mono.
  * It answers from the folder named by the environment variable VALDELOR_NETWORK:
  * its sub-folders are the servers (containers), and each server's sub-folders are
- * its shares. lpRemoteName is the full path of the folder.
+ * its shares. lpRemoteName is the full path of the folder; the program lower-cases a
+ * share's path, so keep those folder names lower case.
  * Build: cc -shared -fPIC -o libmpr.so mpr.c
  */
 #include <dirent.h>
