@@ -417,7 +417,7 @@ namespace ValdeLor
         {
             // If the PDF is missing it is downloaded next to the program, then opened with the
             // default viewer for .pdf files.
-            string FilePath = StaticSystem.GetCWD() + @"\ELTETRO_man.pdf";
+            string FilePath = Path.Combine(StaticSystem.GetCWD(), "ELTETRO_man.pdf");
             if (!File.Exists(FilePath))
             {
                 DialogResult result = MessageBox.Show("The help file for this software is not on your computer.\n\nWould you like to download it now?", "Help file not found", MessageBoxButtons.YesNo);
@@ -439,7 +439,15 @@ namespace ValdeLor
             }
             try
             {
-                Process.Start(FilePath);
+                // Mono's Process.Start fails on a document instead of handing it to the desktop's opener.
+                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                {
+                    Process.Start("xdg-open", "\"" + FilePath + "\"");
+                }
+                else
+                {
+                    Process.Start(FilePath);
+                }
             }
             catch (Exception ex)
             {

@@ -27,6 +27,8 @@ namespace ValdeLor.Tests
 
 		public static void Start(bool pro = false, bool withDatabase = true)
 		{
+			// Lets a message loop run once, which clears an Application.Exit left by an earlier test.
+			Application.DoEvents();
 			Root = Path.Combine(Path.GetTempPath(), "valdelor-" + Guid.NewGuid().ToString("N"));
 			Share = Path.Combine(Root, "share");
 			Directory.CreateDirectory(Path.Combine(Share, "OutlookShare"));
