@@ -268,6 +268,8 @@ namespace ValdeLor
 							{
 								LogText("Email #" + ThisID + " (" + itemEmail.Subject + ") updated from database.", 2);
 								CopyEmailFromDatabase(dbi, currentFolder, itemEmail);
+								i--;
+								NumberOfItems--;
 							}
 							arrDBItems.Remove(dbi);
 							break;
