@@ -1007,13 +1007,14 @@ namespace ValdeLor
 
 		private void btnAdminister_Click(object sender, System.EventArgs e)
 		{
-			if (userRights.Admin != RightsValues.any) return;
-
 			if (!OLEDBAccess.OpenConnection(tempShareName + "\\OutlookShare\\valdelor.mdb"))
 			{
 				MessageBox.Show("Unable to open the database on '" + tempShareName + "'.", "Database error");
 				return;
 			}
+			// Rights are read afresh: a database just created has made this user its admin.
+			GetRights();
+			if (userRights.Admin != RightsValues.any) return;
 			// Administer is told who is using it, so that it does not offer to delete that user.
 			int uid = OLEDBAccess.GetSingleInt("SELECT UID FROM Users WHERE User = ?", System.Environment.MachineName + "/" + System.Environment.UserName);
 			Administer a = new Administer();

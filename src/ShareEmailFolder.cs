@@ -190,6 +190,8 @@ namespace ValdeLor
 
 		private void ShareEmailFolder_Load(object sender, System.EventArgs e)
 		{
+			// The Configure window has closed the database once the folder tree is loaded.
+			OLEDBAccess.OpenConnection(ELTETROForm.tempShareName + "\\OutlookShare\\valdelor.mdb");
 			lbFolders.Items.Add("NOT SHARED");
 			bool Success = false;
 			DataSet DS = OLEDBAccess.GetDataSet("SELECT FolderName FROM FolderNames WHERE SubOf = 0", out Success);

@@ -29,6 +29,8 @@ namespace ValdeLor.Tests
 		{
 			// Lets a message loop run once, which clears an Application.Exit left by an earlier test.
 			Application.DoEvents();
+			if (Root != null)
+				Directory.Delete(Root, true);
 			Root = Path.Combine(Path.GetTempPath(), "valdelor-" + Guid.NewGuid().ToString("N"));
 			Share = Path.Combine(Root, "share");
 			Directory.CreateDirectory(Path.Combine(Share, "OutlookShare"));
