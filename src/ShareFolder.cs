@@ -16,8 +16,8 @@ namespace ValdeLor
 		private System.Windows.Forms.Label label2;
 		private System.Windows.Forms.TextBox tbNewFolder;
 		private System.Windows.Forms.Button btnAdd;
-		private System.Windows.Forms.Button btnOK;
-		private System.Windows.Forms.Button btnCancel;
+		protected System.Windows.Forms.Button btnOK;
+		protected System.Windows.Forms.Button btnCancel;
 		private System.ComponentModel.Container components = null;
 		public string FolderSelected = "NOT SHARED";
 
