@@ -51,6 +51,7 @@ namespace ValdeLor.Tests
 			ELTETROForm.arrFoldersToSync = new ArrayList();
 			ELTETROForm.LastFolderIndex = 0;
 			ELTETROForm.LastItemIndex = 1;
+			ELTETROForm.quickSync = false;
 			ELTETROForm.CWD = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/') + "/";
 			ELTETROForm.ELTETROIcon = new NotifyIcon();
 			ELTETROForm.miSynchronise = new MenuItem();
