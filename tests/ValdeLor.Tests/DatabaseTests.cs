@@ -94,11 +94,13 @@ namespace ValdeLor.Tests
 		{
 			Office.Start();
 			Office.Sql("UPDATE Data SET DataValue = '9.0' WHERE DataName = 'OSVersion'");
-			Office.Answers.Enqueue(System.Windows.Forms.DialogResult.Cancel);
+			string setup = Path.Combine(Path.GetTempPath(), "ELTETROSetup.exe");
+			File.Delete(setup);
 
 			Assert.False(ELTETROForm.LoadConfiguration());
 
 			Assert.Equal(new[] { "Update required" }, Office.Shown);
+			Assert.True(File.Exists(setup));
 			Assert.True(ELTETROForm.IsClosing);
 			Assert.Equal("9.0", Office.Single("SELECT DataValue FROM Data WHERE DataName = 'OSVersion'"));
 		}
