@@ -291,6 +291,8 @@ namespace ValdeLor
 						e.Cancel=true;
 
 				}
+				else
+					e.Cancel=true;
 			}
 			else
 			{
@@ -305,6 +307,8 @@ namespace ValdeLor
 					if (sh.FolderSelected=="NOT SHARED")
 						e.Cancel=true;
 				}
+				else
+					e.Cancel=true;
 			}
 		}
 		#endregion
@@ -319,7 +323,8 @@ namespace ValdeLor
 				ShareName=this.cbLocation.Items[this.cbLocation.SelectedIndex].ToString();
 			SetRegValue("ShareName",ShareName);
 			SetRegValue("SyncEvery",this.upCheckPeriod.Value.ToString());
-			SetStartUp(this.cbStartUp.Checked);
+			if (this.cbStartUp.Checked!=GetStartUp())
+				SetStartUp(this.cbStartUp.Checked);
 			if (FoldersLoaded)
 			{
 				int nf=StaticSystem.StrToInt(GetRegValue("NumFolders"));

@@ -199,6 +199,44 @@ namespace ValdeLor.Tests
 		}
 
 		[Fact]
+		public void CancelInTheShareDialogsLeavesTheFolderUnshared()
+		{
+			Network(true);
+			Configure(f =>
+			{
+				TreeNode store = Folders(f);
+				store.Nodes[1].Checked = true;	// Contacts: ShareFolder
+				store.Nodes[2].Checked = true;	// Inbox: ShareEmailFolder
+				Assert.Equal(new[] { "Contacts [NOT SHARED] - Contact", "Inbox [NOT SHARED] - Email" }, new[] { 1, 2 }.Select(i => store.Nodes[i].Text));
+				Assert.False(store.Nodes[1].Checked || store.Nodes[2].Checked);
+				C<Button>(f, "btnOK").PerformClick();
+			}, d =>
+			{
+				C<ListBox>(d, "lbFolders").SelectedItem = "Office";
+				C<Button>(d, "btnCancel").PerformClick();
+				return true;
+			});
+
+			Assert.Equal(new[] { "0", "" }, new[] { "NumFolders", "Folder1" }.Select(Reg));
+			Assert.Empty(ELTETROForm.arrFoldersToSync);
+			Assert.Empty(Office.Shown);
+		}
+
+		[Fact]
+		public void OkLeavesTheStartUpValueAsItWasWhenTheBoxIsUnchanged()
+		{
+			Network();
+			string other = "\"C:\\Other\\ValdeLor.exe\"";
+			Registry.LocalMachine.OpenSubKey(Run, true).SetValue("OutlookShare", other);
+			Configure(f =>
+			{
+				Assert.True(C<CheckBox>(f, "cbStartUp").Checked);
+				C<Button>(f, "btnOK").PerformClick();
+			});
+			Assert.Equal(other, Registry.LocalMachine.OpenSubKey(Run).GetValue("OutlookShare"));
+		}
+
+		[Fact]
 		public void AdminTabCreatesADatabaseAndOpensAdministerForAdminsOnly()
 		{
 			Network();
