@@ -238,6 +238,7 @@ namespace ValdeLor
 			{
 				MessageBox.Show("Unable to retrieve users list.", "Database error");
 				Close();
+				return;
 			}
 			for(int i = 0; i < DS.Tables[0].Rows.Count; i++)
 			{
@@ -382,13 +383,14 @@ namespace ValdeLor
 			// Pass the signed-in admin's ID on, so the rights dialog knows who is editing.
 			f.UserID = UserID;
 			// If the selected user's details cannot be loaded, the dialog is not shown.
-			if(!f.LoadDetails(NewID)){return;}
+			if(!f.LoadDetails(NewID)){f.Dispose(); return;}
 			if(f.ShowDialog() == DialogResult.OK)
 			{
 				LoadUsers();
 				btnDeleteUser.Enabled = false;
 				btnEditRights.Enabled = false;
 			}
+			f.Dispose();
 		}
 	}
 }

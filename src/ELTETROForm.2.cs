@@ -84,15 +84,15 @@ namespace ValdeLor
                 ProVersion = false;
             }
             arrFoldersToSync = new ArrayList();
-            // This strips bin, debug and release so the .ico files are found both when installed
-            // and when run from a build folder. The path is lower-cased first so the replacements
-            // match.
+            // This strips bin, debug and release folders so the .ico files are found both when
+            // installed and when run from a build folder. The path is lower-cased first so the
+            // replacements match; a network path keeps its leading \\.
             CWD = Application.StartupPath + @"\";
-            CWD = CWD.Replace(@"\\", @"\");
+            CWD = CWD.Substring(0, 2) + CWD.Substring(2).Replace(@"\\", @"\");
             CWD = CWD.ToLower();
-            CWD = CWD.Replace("\\bin", "");
-            CWD = CWD.Replace("\\debug", "");
-            CWD = CWD.Replace("\\release", "");
+            CWD = CWD.Replace("\\bin\\", "\\");
+            CWD = CWD.Replace("\\debug\\", "\\");
+            CWD = CWD.Replace("\\release\\", "\\");
 
             LogText("...adding to system tray", 3);
             ELTETROIcon = new NotifyIcon();
@@ -159,6 +159,7 @@ namespace ValdeLor
                 if (!LoadConfiguration())
                 {
                     MessageBox.Show("You have not set a database to synchronise with. CW Outlook Share will now close.\n\nTo set up a database, run CW Outlook Share again", "No database set");
+                    ELTETROIcon.Dispose();
                     ELTETROIcon = null;
                     IsClosing = true;
                     Thread.Sleep(1000);
@@ -361,8 +362,8 @@ namespace ValdeLor
         {
             try
             {
-                RegistryKey theKey = Registry.CurrentUser.OpenSubKey(@"Software\Company Works\OutlookShare");
-                return theKey.GetValue(dataname).ToString();
+                using (RegistryKey theKey = Registry.CurrentUser.OpenSubKey(@"Software\Company Works\OutlookShare"))
+                    return theKey.GetValue(dataname).ToString();
             }
             catch (Exception)
             {
@@ -376,6 +377,7 @@ namespace ValdeLor
             RegistryKey drarenor = software.CreateSubKey("Company Works");
             RegistryKey outlookshare = drarenor.CreateSubKey("OutlookShare");
             outlookshare.SetValue(dataname, Value);
+            outlookshare.Close(); drarenor.Close(); software.Close();
         }
 
         /// <summary>
@@ -407,6 +409,7 @@ namespace ValdeLor
         /// </summary>
         public static void CloseUp(object sender, System.EventArgs e)
         {
+            ELTETROIcon.Dispose();
             ELTETROIcon = null;
             IsClosing = true;
             Thread.Sleep(1000);
@@ -696,8 +699,8 @@ namespace ValdeLor
                 // Get User's PC/username
                 SQL = "INSERT INTO Users (User, LastUpdated, LastUpdatedEvent, Rights) VALUES ('" + SystemPathString.ToUpper().Replace("'", "''") + "', #" + StaticSystem.UnassignedDate.ToString("MM/dd/yyyy HH:mm:ss") + "#, 0, '0122012122122')";
                 OLEDBAccess.ExecuteQuery(SQL);
-                // The new user's UID is taken as the highest UID straight after the insert.
-                UserID = OLEDBAccess.GetSingleInt("SELECT MAX(UID) AS MaxID FROM Users");
+                // The new user's UID is the one this insert was given on this connection.
+                UserID = OLEDBAccess.GetSingleInt("SELECT @@IDENTITY");
                 LogText("New user '" + SystemPathString + "' added to database.", 2);
             }
 
@@ -810,6 +813,10 @@ namespace ValdeLor
                         if (FindOutlookFolder(checkPath) == null)
                         {
                             Outlook.MAPIFolder parentFol = FindOutlookFolder(fts.FolderName);
+                            if (parentFol == null)
+                            {
+                                continue;
+                            }
                             parentFol.Folders.Add(NewFolderName, Outlook.OlDefaultFolders.olFolderContacts);
                             FolderToShare newFTS = new FolderToShare();
                             newFTS.FolderName = checkPath;
@@ -827,6 +834,7 @@ namespace ValdeLor
 
             finalResult = "Successful";
             bool Finished = true;
+            bool FromStart = LastFolderIndex == 0 && LastItemIndex == 1;
             // This starts at LastFolderIndex, so a pass that stopped on a failed folder picks up
             // at that folder next time. Count is read on every loop, so subfolders appended during
             // the pass are synced in the same pass.
@@ -862,10 +870,9 @@ namespace ValdeLor
                                 OLEDBAccess.ExecuteQuery("INSERT INTO FolderNames (FolderName, SubOf, DoCreate, LocalName) VALUES ('" + subfol.Name.Replace("'", "''") + "', " + fts.DBFolderNumber.ToString() + ", 'Y', '" + subfol.Name.Replace("'", "''") + "')");
                                 FolderToShare newFTS = new FolderToShare();
                                 newFTS.FolderName = fts.FolderName + "|" + subfol.Name;
-                                // The new folder's ID is taken as the highest FolderID right after
-                                // the insert. This relies on the insert above producing the
-                                // largest ID.
-                                newFTS.DBFolderNumber = OLEDBAccess.GetSingleInt("SELECT MAX(FolderID) AS NewID FROM FolderNames");
+                                // The new folder's ID is the one the insert above was given on
+                                // this connection.
+                                newFTS.DBFolderNumber = OLEDBAccess.GetSingleInt("SELECT @@IDENTITY");
                                 arrFoldersToSync.Add(newFTS);
                                 IsUpdated = true;
                                 LogText("Adding folder '" + newFTS.FolderName + "'", 2);
@@ -881,10 +888,13 @@ namespace ValdeLor
             {
                 UpdateFoldersList();
             }
-            // Update user info
-            LogText("Updaing user information on database...", 2);
-            SQL = "UPDATE Users SET LastUpdated = #" + DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss") + "#, LastUpdatedEvent = " + thisEvent.ToString() + " WHERE UID = " + UserID.ToString();
-            OLEDBAccess.ExecuteQuery(SQL);
+            // Update user info, only after a pass that went through every folder from the start
+            if (Finished && FromStart)
+            {
+                LogText("Updaing user information on database...", 2);
+                SQL = "UPDATE Users SET LastUpdated = #" + DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss") + "#, LastUpdatedEvent = " + thisEvent.ToString() + " WHERE UID = " + UserID.ToString();
+                OLEDBAccess.ExecuteQuery(SQL);
+            }
             // handle deletions
             if (OLEDBAccess.GetSingleString("SELECT DataValue FROM Data WHERE DataName = 'RemoveDeleted'") == "Y")
             {

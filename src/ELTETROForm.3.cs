@@ -395,6 +395,8 @@ namespace ValdeLor
 						else
 						{
 							LogText("Task has an ID that is not on the database.", 4);
+							// dbi is left on the last row searched, which belongs to another item.
+							dbi = null;
 							// The stale ID is cleared before uploading so the item gets a fresh
 							// database record and ID.
 							AddProps(singleTask.UserProperties, "CWOSID", "0");
@@ -552,8 +554,8 @@ namespace ValdeLor
 				OLEDBAccess.ExecuteQuery(myQuery);
 			}
 
-			// Get max value of the UID field - ie this new one we've just created, and store it on the item
-			int maxID = OLEDBAccess.GetSingleInt("SELECT MAX(UID) AS MaxID FROM Contacts");
+			// Get the UID this insert was given on our connection, and store it on the item
+			int maxID = OLEDBAccess.GetSingleInt("SELECT @@IDENTITY");
 			// The ID is stored on the item before Save, so the shared file carries the CWOSID
 			// property that other users read.
 			SetProperties(task.UserProperties, task.LastModificationTime, maxID);
@@ -802,6 +804,8 @@ namespace ValdeLor
 							else
 							{
 								LogText("Appointment has an ID that is not on the database.", 4);
+								// dbi is left on the last row searched, which belongs to another item.
+								dbi = null;
 								// The stale ID is cleared before uploading so the appointment gets
 								// a new record.
 								AddProps(appoint.UserProperties, "CWOSID", "0");
@@ -949,8 +953,8 @@ namespace ValdeLor
 				OLEDBAccess.ExecuteQuery(myQuery);
 			}
 
-			// Get max value of the UID field - ie this new one we've just created, and store it on the item
-			int maxID = OLEDBAccess.GetSingleInt("SELECT MAX(UID) AS MaxID FROM Contacts");
+			// Get the UID this insert was given on our connection, and store it on the item
+			int maxID = OLEDBAccess.GetSingleInt("SELECT @@IDENTITY");
 			SetProperties(appoint.UserProperties, appoint.LastModificationTime, maxID);
 
 			// Write this resource to a file for other users to read

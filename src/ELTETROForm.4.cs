@@ -173,6 +173,8 @@ namespace ValdeLor
 						{
 							// something has happened. eg database has been restored...
 							LogText("Email has an ID that is not on the database.", 4);
+							// dbi is left on the last row searched, which belongs to another item.
+							dbi = null;
 							// Clears the stale ID before re-adding, so that later passes do not
 							// look up a UID the database no longer has.
 							AddProps(itemEmail.UserProperties, "CWOSID", "0");
@@ -422,9 +424,9 @@ namespace ValdeLor
 				sqlString = "INSERT INTO Contacts (" + fieldString + ") VALUES ( " + valueString + ")";
 				OLEDBAccess.ExecuteQuery(sqlString);
 			}
-			// The new UID is taken as the highest UID right after the insert, which assumes no
-			// other insert lands in between.
-			int ID = OLEDBAccess.GetSingleInt("SELECT MAX(UID) AS MaxID FROM Contacts");
+			// The new UID is the one this insert was given on this connection, whatever other
+			// users insert meanwhile.
+			int ID = OLEDBAccess.GetSingleInt("SELECT @@IDENTITY");
 
 			// set ID to Personal Directory Contact item
 			SetProperties(email.UserProperties, email.LastModificationTime, ID);
@@ -729,7 +731,9 @@ namespace ValdeLor
 						{
 							// something has happened. eg database has been restored...
 							LogText("Contact has an ID that is not on the database.", 4);
-							AddProps(itemContact.UserProperties, "CWOSID", "0");
+							// dbi is left on the last row searched, which belongs to another item.
+							dbi = null;
+							itemContact.User4 = "0";
 							if (userRights.Create_contact == RightsValues.any)
 							{
 								ca = ContactAction.Add_To_DB;

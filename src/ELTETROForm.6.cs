@@ -53,13 +53,14 @@ namespace ValdeLor
 					return "ERROR";
 				}
 			}
-			// A failed read deletes the contact, including an existing local one that was passed
-			// in, not only a newly created item.
+			// A failed read deletes a newly created item; an existing local contact that was passed
+			// in is kept as it is.
 			if (!ReadContact(contact,dbi.UID))
 			{
 				try
 				{
-					contact.Delete();
+					if (NewContact)
+						contact.Delete();
 				}
 				catch
 				{
@@ -149,9 +150,9 @@ namespace ValdeLor
 				string query="INSERT INTO Contacts ("+fs.Substring(2)+") VALUES ( "+fv.Substring(2)+")";
 				OLEDBAccess.ExecuteQuery(query);
 			}
-			// Takes the new row's UID as MAX(UID) straight after the insert. Another client
-			// inserting between the two queries would hand this contact the wrong UID.
-			int UID=OLEDBAccess.GetSingleInt("SELECT MAX(UID) AS MaxID FROM Contacts");
+			// Takes the UID that the insert above gave on this connection, whatever other clients
+			// insert meanwhile.
+			int UID=OLEDBAccess.GetSingleInt("SELECT @@IDENTITY");
 			if (!WriteContact(contact,UID))
 				return 0;
 			IsUpdated=true;
@@ -195,11 +196,11 @@ namespace ValdeLor
 			catch
 			{
 			} 
-			// Properties are stamped before the file is written, so a failed write still leaves
-			// the local contact marked as synced.
-			SetProperties(contact.UserProperties,contact.LastModificationTime,UID);
+			// Properties are stamped only once the file is written, so a failed write leaves the
+			// local contact unmarked.
 			if (!WriteContact(contact,UID))
 				return "ERROR";
+			SetProperties(contact.UserProperties,contact.LastModificationTime,UID);
 			IsUpdated=true;
 
 			if (fv!="")
@@ -336,6 +337,7 @@ namespace ValdeLor
 					Microsoft.Win32.RegistryKey CWKey=Swkey.CreateSubKey("Company Works");
 					Microsoft.Win32.RegistryKey ELTETROKey=CWKey.CreateSubKey("OutlookShare");
 					ELTETROKey.DeleteValue("Folder"+i.ToString(),false);
+					ELTETROKey.Close(); CWKey.Close(); Swkey.Close();
 				}
 				nf=0;
 				for (int i=0;i<this.treeView1.Nodes.Count;i++)

@@ -470,9 +470,9 @@ namespace ValdeLor
 						catch (Exception)
 						{
 						}
-						// The database path is built from the display name including the "
-						// [label]" suffix. The file check is made against that combined string.
-						string DriveName = drives[i] + " [" + volumeName + "]";
+						// The drive is listed by its path, as the network shares are: the chosen
+						// entry becomes the share name that the database path is built from.
+						string DriveName = drives[i].TrimEnd('\\');
 						if (File.Exists(DriveName + @"\OutlookShare\valdelor.mdb")) 
 						{
 							cbLocation.Items.Add(DriveName);
@@ -488,11 +488,13 @@ namespace ValdeLor
 
 		private bool GetStartUp()
 		{
-			RegistryKey RunKeys = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
-			// Any non-empty value counts as enabled, whatever path it holds.
-			if (RunKeys.GetValue("OutlookShare", "").ToString() != "")
+			using (RegistryKey RunKeys = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true))
 			{
-				return true;
+				// Any non-empty value counts as enabled, whatever path it holds.
+				if (RunKeys.GetValue("OutlookShare", "").ToString() != "")
+				{
+					return true;
+				}
 			}
 			return false;
 		}
@@ -512,6 +514,7 @@ namespace ValdeLor
 				RegistryKey RunKeys = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
 				// Passing false means removing an entry that is not there does not throw.
 				RunKeys.DeleteValue("OutlookShare", false);
+				RunKeys.Close();
 			}
 		}
 
@@ -530,6 +533,7 @@ namespace ValdeLor
 			// Begin enumeration of NetWork
 			dwResult = WNetOpenEnum(0x00000002,0x00000001,0x00000000,netResource,ref ptrEnum);
 			if (dwResult != 0) {
+				Marshal.FreeHGlobal(ptrBuffer);
 				return;
 			}
 			bool loopFlag=false;
@@ -591,6 +595,7 @@ namespace ValdeLor
 				}
 			}
 			WNetCloseEnum(ptrEnum);			
+			Marshal.FreeHGlobal(ptrBuffer);
 		}
 
 		protected override void Dispose( bool disposing )

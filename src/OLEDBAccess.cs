@@ -12,7 +12,9 @@ namespace ValdeLor
 	/// <summary>
 	/// Access to the shared database file, one open connection at a time. The file is kept by
 	/// SQLite; Jet's #MM/dd/yyyy HH:mm:ss# date literals are turned into the text SQLite keeps
-	/// and gives back as dates. Values of new SQL are passed as ? parameters.
+	/// and gives back as dates, and Jet's @@IDENTITY (the last number an insert on this
+	/// connection gave) into SQLite's last_insert_rowid(). Values of new SQL are passed as ?
+	/// parameters.
 	/// </summary>
 	public class OLEDBAccess
 	{
@@ -55,6 +57,7 @@ namespace ValdeLor
 			sql = JetDate.Replace(sql, m => string.Format("'{0}-{1:00}-{2:00} {3:00}:{4:00}:{5:00}'", m.Groups[3].Value,
 				int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value), StaticSystem.StrToInt(m.Groups[4].Value),
 				StaticSystem.StrToInt(m.Groups[5].Value), StaticSystem.StrToInt(m.Groups[6].Value)));
+			sql = sql.Replace("@@IDENTITY", "last_insert_rowid()");
 			SqliteCommand cmd = new SqliteCommand(sql, conn);
 			foreach (object value in values)
 				cmd.Parameters.Add(new SqliteParameter { Value = value });

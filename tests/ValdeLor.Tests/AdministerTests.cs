@@ -193,6 +193,20 @@ namespace ValdeLor.Tests
 		}
 
 		[Fact]
+		public void AFailedUsersQueryClosesTheWindowWithAMessage()
+		{
+			Office.Sql("DROP TABLE Users");
+			// An error in the window's Load handler reaches the program's unhandled-error handler.
+			Exception thrown = null;
+			System.Threading.ThreadExceptionEventHandler caught = (o, e) => thrown = e.Exception;
+			Application.ThreadException += caught;
+			Administer(a => { });
+			Application.ThreadException -= caught;
+			Assert.Null(thrown);
+			Assert.Equal(new[] { "Database error" }, Office.Shown);
+		}
+
+		[Fact]
 		public void AutomaticRemovalIsSavedWhenTheWindowCloses()
 		{
 			Administer(a =>

@@ -171,6 +171,70 @@ namespace ValdeLor.Tests
 		}
 
 		[Fact]
+		public void AStaleIdWithoutCreateRightsLeavesOtherRowsToSync()
+		{
+			ShareContacts();
+			Sync();
+			Office.Become("B");
+			Sync();
+			Rights("0022012122122");
+			Outlook.ContactItem old = AddContact("Old", "Stale");
+			old.User4 = "99";
+			old.Save();
+			Office.Become("A");
+			AddContact("Ann", "Archer");
+			Sync();
+
+			Office.Become("B");
+			Sync();
+			Assert.Equal(2, Contacts().Items.Count);
+			Assert.Equal("Ann Archer", Item(2).FullName);
+		}
+
+		[Fact]
+		public void AnUnreadableSharedFileKeepsTheLocalContact()
+		{
+			AnnOnAAndB();
+			Office.Become("A");
+			Edit(c => c.CompanyName = "Acme");
+			Sync();
+			File.Delete(Path.Combine(Office.Share, "OutlookShare", "1.dat"));
+
+			Office.Become("B");
+			Sync();
+			Assert.Equal("Ann Archer", Item(1).FullName);
+		}
+
+		[Fact]
+		public void AContactKeepsItsOwnRowWhenAnotherInsertFollowsAtOnce()
+		{
+			ShareContacts();
+			// Another computer's insert lands straight after this one's.
+			Office.Sql("CREATE TRIGGER Other AFTER INSERT ON Contacts WHEN NEW.Owner > 0 BEGIN INSERT INTO Contacts (FolderID, Owner, Created, Deleted) VALUES (NEW.FolderID, 0, NEW.Created, 0); END");
+			AddContact("Ann", "Archer");
+			Sync();
+
+			Assert.Equal("1", Item(1).User4);
+			Assert.True(File.Exists(Path.Combine(Office.Share, "OutlookShare", "1.dat")));
+			Assert.False(File.Exists(Path.Combine(Office.Share, "OutlookShare", "2.dat")));
+		}
+
+		[Fact]
+		public void AFolderThatFailsLeavesThePassUnrecordedForThisUser()
+		{
+			ShareContacts();
+			ELTETROForm.SetRegValue("NumFolders", "2");
+			ELTETROForm.SetRegValue("Folder2", "Personal Folders|Gone [Office contacts]");
+			ELTETROForm.LoadConfiguration();
+			AddContact("Ann", "Archer");
+			Sync();
+
+			Assert.Equal("Terminated with errors", ELTETROForm.stat.LSResult);
+			Assert.Equal("1", Office.Single("SELECT COUNT(*) FROM Contacts"));
+			Assert.Equal("0", Office.Single("SELECT LastUpdatedEvent FROM Users WHERE User = ?", Office.Me));
+		}
+
+		[Fact]
 		public void OwnerOnlyModifyRevertsAnEditOfAnothersContact()
 		{
 			AnnOnAAndB();

@@ -241,6 +241,46 @@ namespace ValdeLor.Tests
 			Assert.True(Deleted("Y"));
 		}
 
+		// B holds a mail, an appointment and a task whose IDs the database no longer has, and may
+		// create none of them: A's new items still reach B.
+		[Fact]
+		public void StaleIdsWithoutCreateRightsLeaveOtherRowsToSync()
+		{
+			Share(true, Mail, Diary, Tasks);
+			Sync();
+			Office.Become("B");
+			Sync();
+			Rights("0122002022022");
+			foreach (OlItemType type in new[] { OlItemType.olMailItem, OlItemType.olAppointmentItem, OlItemType.olTaskItem })
+			{
+				ItemBase item = (ItemBase)new ApplicationClass().CreateItem(type);
+				item.Subject = "Stale";
+				item.UserProperties.Add("CWOSID", OlUserPropertyType.olText).Value = "99";
+				item.Save();
+			}
+			Office.Become("A");
+			Add(OlItemType.olMailItem, "M");
+			Add(OlItemType.olAppointmentItem, "D");
+			Add(OlItemType.olTaskItem, "T");
+			Sync();
+
+			Office.Become("B");
+			Sync();
+			Assert.Equal(new[] { "M,Stale", "D,Stale", "Stale,T" }, new[] { Subjects("Inbox"), Subjects("Calendar"), Subjects("Tasks") });
+		}
+
+		// Another computer's insert lands straight after each of this one's.
+		[Fact]
+		public void ItemsKeepTheirOwnRowsWhenAnotherInsertFollowsAtOnce()
+		{
+			Share(true, Diary, Tasks);
+			Office.Sql("CREATE TRIGGER Other AFTER INSERT ON Contacts WHEN NEW.Owner > 0 BEGIN INSERT INTO Contacts (FolderID, Owner, Created, Deleted) VALUES (NEW.FolderID, 0, NEW.Created, 0); END");
+			Add(OlItemType.olAppointmentItem, "D");
+			Add(OlItemType.olTaskItem, "T");
+			Sync();
+			Assert.Equal("1,1", Office.Single("SELECT Owner FROM Contacts WHERE UID = ?", Uid("D")) + "," + Office.Single("SELECT Owner FROM Contacts WHERE UID = ?", Uid("T")));
+		}
+
 		[Fact]
 		public void WithoutProfessionalTheFoldersAreLeftAlone()
 		{
