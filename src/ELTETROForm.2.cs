@@ -377,7 +377,9 @@ namespace ValdeLor
             RegistryKey drarenor = software.CreateSubKey("Company Works");
             RegistryKey outlookshare = drarenor.CreateSubKey("OutlookShare");
             outlookshare.SetValue(dataname, Value);
-            outlookshare.Close(); drarenor.Close(); software.Close();
+            outlookshare.Close();
+            drarenor.Close();
+            software.Close();
         }
 
         /// <summary>

@@ -337,7 +337,9 @@ namespace ValdeLor
 					Microsoft.Win32.RegistryKey CWKey=Swkey.CreateSubKey("Company Works");
 					Microsoft.Win32.RegistryKey ELTETROKey=CWKey.CreateSubKey("OutlookShare");
 					ELTETROKey.DeleteValue("Folder"+i.ToString(),false);
-					ELTETROKey.Close(); CWKey.Close(); Swkey.Close();
+					ELTETROKey.Close();
+					CWKey.Close();
+					Swkey.Close();
 				}
 				nf=0;
 				for (int i=0;i<this.treeView1.Nodes.Count;i++)
