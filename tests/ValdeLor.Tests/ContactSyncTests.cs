@@ -209,8 +209,7 @@ namespace ValdeLor.Tests
 		public void AContactKeepsItsOwnRowWhenAnotherInsertFollowsAtOnce()
 		{
 			ShareContacts();
-			// Another computer's insert lands straight after this one's.
-			Office.Sql("CREATE TRIGGER Other AFTER INSERT ON Contacts WHEN NEW.Owner > 0 BEGIN INSERT INTO Contacts (FolderID, Owner, Created, Deleted) VALUES (NEW.FolderID, 0, NEW.Created, 0); END");
+			Office.AnotherInsertFollowsEach();
 			AddContact("Ann", "Archer");
 			Sync();
 

@@ -102,6 +102,12 @@ namespace ValdeLor.Tests
 			OLEDBAccess.CloseConnection();
 		}
 
+		// Another computer's insert lands straight after each insert of this one's (Owner > 0).
+		public static void AnotherInsertFollowsEach()
+		{
+			Sql("CREATE TRIGGER Other AFTER INSERT ON Contacts WHEN NEW.Owner > 0 BEGIN INSERT INTO Contacts (FolderID, Owner, Created, Deleted) VALUES (NEW.FolderID, 0, NEW.Created, 0); END");
+		}
+
 		public static void Sql(string sql, params object[] values)
 		{
 			OLEDBAccess.OpenConnection(Database);

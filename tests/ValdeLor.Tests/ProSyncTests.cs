@@ -274,7 +274,7 @@ namespace ValdeLor.Tests
 		public void ItemsKeepTheirOwnRowsWhenAnotherInsertFollowsAtOnce()
 		{
 			Share(true, Diary, Tasks);
-			Office.Sql("CREATE TRIGGER Other AFTER INSERT ON Contacts WHEN NEW.Owner > 0 BEGIN INSERT INTO Contacts (FolderID, Owner, Created, Deleted) VALUES (NEW.FolderID, 0, NEW.Created, 0); END");
+			Office.AnotherInsertFollowsEach();
 			Add(OlItemType.olAppointmentItem, "D");
 			Add(OlItemType.olTaskItem, "T");
 			Sync();
