@@ -862,7 +862,7 @@ namespace ValdeLor
                         LogText("Checking for new folders to synchronise - from this user...", 2);
                         for (int j = 0; j < f.Folders.Count; j++)
                         {
-                            Outlook.MAPIFolder subfol = (Outlook.MAPIFolder)f.Folders.Item(j + 1);
+                            Outlook.MAPIFolder subfol = f.Folders.Item(j + 1);
                             // A subfolder is matched by its name and its parent's DB number. An
                             // unmatched subfolder is registered with DoCreate = 'Y' so that other
                             // machines create it locally.

@@ -159,7 +159,7 @@ namespace ValdeLor
 			try
 			{
 				objOutlook = new Outlook.ApplicationClass();
-				objNS      = (Outlook.NameSpace)objOutlook.GetNamespace("MAPI");
+				objNS      = objOutlook.GetNamespace("MAPI");
 				objNS.Logon("","",false,false);
 			}
 			catch (Exception e)
