@@ -1,11 +1,5 @@
 using System;
-using System.Data.SqlClient;
 using System.Windows.Forms;
-using System.Drawing.Printing;
-using System.Security.Cryptography;
-using System.Net.Mail;
-using System.Net.Mime;
-using System.Management;
 using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace ValdeLor

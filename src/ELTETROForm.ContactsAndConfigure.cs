@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Windows.Forms;
-using System.Management;
 using System.Security.Cryptography; 
 using Microsoft.Win32;
 using Outlook=Microsoft.Office.Interop.Outlook;

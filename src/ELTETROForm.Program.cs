@@ -7,7 +7,6 @@ namespace ValdeLor
     using System.Drawing;
     using System.Diagnostics;
     using System.Text;
-    using System.Management;
     using System.IO;
     using System.Threading;
     using System.Windows.Forms;
