@@ -24,7 +24,7 @@ namespace ValdeLor
                 // This if has no braces, so only the message box depends on the IgnoreErrors
                 // setting; LogText runs on every failure. No field has been touched yet, so
                 // returning here leaves the local contact and the database as they were.
-                if (GetRegValue("IgnoreErrors") != "Y") MessageBox.Show(exception.Message, "Unable to create new contact."); LogText("Unable to create new contact - " + exception.Message, 0);
+                if (GetRegValue("IgnoreErrors") != "Y") MessageBox.Show(exception.Message, "Unable to create new contact."); LogText("Unable to create new contact - " + exception.Message, ErrorLevel.Critical);
                 return "ERROR";
             }
             Outlook.ContactItem originalcontact = null;
@@ -34,7 +34,7 @@ namespace ValdeLor
             }
             catch (Exception exception)
             {
-                if (GetRegValue("IgnoreErrors") != "Y") MessageBox.Show(exception.Message, "Unable to create new contact."); LogText("Unable to create new contact - " + exception.Message, 0);
+                if (GetRegValue("IgnoreErrors") != "Y") MessageBox.Show(exception.Message, "Unable to create new contact."); LogText("Unable to create new contact - " + exception.Message, ErrorLevel.Critical);
                 // The first scratch contact already exists at this point, so it is deleted before
                 // bailing out. Otherwise a stray item would be left behind on every failed merge.
                 tempcontact.Delete();

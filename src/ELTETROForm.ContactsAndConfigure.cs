@@ -512,9 +512,9 @@ namespace ValdeLor
 			this.cbLocation.SelectedIndex=pos;
 			string ss=System.Environment.MachineName+"/"+System.Environment.UserName;
 			OLEDBAccess.OpenConnection(CreateDir+"\\OutlookShare\\valdelor.mdb");
-			// The creator is added with a fixed rights string. Its first digit is the admin right,
-			// so the Administer button is enabled right away.
-			OLEDBAccess.ExecuteQuery("INSERT INTO Users (User, LastUpdatedEvent, Rights) VALUES ('"+ss.Replace("'","''")+"', 0, '1122112122122')");
+			// The creator is added with the admin default rights. Their first digit is the admin
+			// right, so the Administer button is enabled right away.
+			OLEDBAccess.ExecuteQuery("INSERT INTO Users (User, LastUpdatedEvent, Rights) VALUES ('"+ss.Replace("'","''")+"', 0, '"+AdminDefaultRights+"')");
 			this.btnAdminister.Enabled=true;
 			MessageBox.Show("A database has been created on '"+CreateDir+"'.\n\nTo share information using this database, set all users to look for the database on '"+CreateDir+"'.");
 			btnCreateDatabase.Enabled=false;

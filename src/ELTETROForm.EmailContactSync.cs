@@ -24,7 +24,7 @@ namespace ValdeLor
 			}
 			catch (Exception Excep)
 			{
-				LogText("FATAL ERROR: " + Excep.Message, 0);
+				LogText("FATAL ERROR: " + Excep.Message, ErrorLevel.Critical);
 				finalResult = "Terminated with errors";
 				return false;
 			}
@@ -42,7 +42,7 @@ namespace ValdeLor
 				Application.DoEvents();
 				if (IsClosing)
 				{
-					LogText("Synchronisation aborted by user", 0);
+					LogText("Synchronisation aborted by user", ErrorLevel.Critical);
 					finalResult = "Aborted by user";
 					return false;
 				}
@@ -56,7 +56,7 @@ namespace ValdeLor
 				}
 				catch (System.Exception Excep)
 				{
-					LogText("FATAL ERROR: " + Excep.Message + " (index:" + i + ")", 0);
+					LogText("FATAL ERROR: " + Excep.Message + " (index:" + i + ")", ErrorLevel.Critical);
 					finalResult = "Terminated with errors";
 					// Remembers the failing index and requests a quick sync so the next run
 					// restarts from this item, not from the first.
@@ -488,7 +488,7 @@ namespace ValdeLor
 			}
 			catch (System.Exception Excep)
 			{
-				LogText("Unable to create email - " + Excep.Message, 0);
+				LogText("Unable to create email - " + Excep.Message, ErrorLevel.Critical);
 			}
 
 			try
@@ -525,7 +525,7 @@ namespace ValdeLor
 			}
 			catch (System.Exception)
 			{
-				LogText("Unable to create new mail ID #" + ID.ToString(), 0);
+				LogText("Unable to create new mail ID #" + ID.ToString(), ErrorLevel.Critical);
 				return null;
 			}
 			return retEmail;
@@ -558,7 +558,7 @@ namespace ValdeLor
 			}
 			catch (Exception Excep)
 			{
-				LogText("FATAL ERROR: " + Excep.Message, 0);
+				LogText("FATAL ERROR: " + Excep.Message, ErrorLevel.Critical);
 				finalResult = "Terminated with errors";
 				return false;
 			}
@@ -574,7 +574,7 @@ namespace ValdeLor
 				Application.DoEvents();
 				if (IsClosing)
 				{
-					LogText("Synchronisation aborted by user", 0);
+					LogText("Synchronisation aborted by user", ErrorLevel.Critical);
 					finalResult = "Aborted by user";
 					return false;
 				}
@@ -588,7 +588,7 @@ namespace ValdeLor
 				}
 				catch (System.Exception excep)
 				{
-					LogText($"FATAL ERROR: {excep.Message} (index:{i})", 0);
+					LogText($"FATAL ERROR: {excep.Message} (index:{i})", ErrorLevel.Critical);
 					finalResult = "Terminated with errors";
 					LastItemIndex = i;
 					quickSync = true;

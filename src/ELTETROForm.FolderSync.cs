@@ -104,7 +104,7 @@ namespace ValdeLor
 			// First check the global 1-time switch to see if we've been aborted
 			if (IsClosing)
 			{
-				LogText("Synchronisation aborted by user", 0);
+				LogText("Synchronisation aborted by user", ErrorLevel.Critical);
 				finalResult = "Aborted by user";
 				// Resetting the indices makes the next run start from the first folder and first
 				// item, not resume where it stopped.
@@ -116,7 +116,7 @@ namespace ValdeLor
 			// Check we've actually specified a folder and Outlook can find it
 			if (currentFolder == null)
 			{
-				LogText("Unable to find folder '" + fts.FolderName + "'", 0);
+				LogText("Unable to find folder '" + fts.FolderName + "'", ErrorLevel.Critical);
 				finalResult = "Terminated with errors";
 				LastFolderIndex = 0;
 				LastItemIndex = 1;
@@ -142,7 +142,7 @@ namespace ValdeLor
 			}
 			if (!aOK)
 			{
-				LogText("FATAL ERROR: Unable to open database", 0);
+				LogText("FATAL ERROR: Unable to open database", ErrorLevel.Critical);
 				finalResult = "Terminated with errors";
 				return null;
 			}
@@ -151,7 +151,7 @@ namespace ValdeLor
 				Application.DoEvents();
 				if (IsClosing)
 				{
-					LogText("Synchronisation aborted by user", 0);
+					LogText("Synchronisation aborted by user", ErrorLevel.Critical);
 					finalResult = "Aborted by user";
 					return null;
 				}
@@ -241,7 +241,7 @@ namespace ValdeLor
 			}
 			catch (Exception e)
 			{
-				LogText("FATAL ERROR: " + e.Message, 0);
+				LogText("FATAL ERROR: " + e.Message, ErrorLevel.Critical);
 				finalResult = "Terminated with errors";
 				return false;
 			} 
@@ -254,7 +254,7 @@ namespace ValdeLor
 				Application.DoEvents();
 				if (IsClosing)
 				{
-					LogText("Synchronisation aborted by user", 0);
+					LogText("Synchronisation aborted by user", ErrorLevel.Critical);
 					finalResult = "Aborted by user";
 					return false;
 				}
@@ -266,7 +266,7 @@ namespace ValdeLor
 				} 
 				catch (Exception e)
 				{
-					LogText("FATAL ERROR: " + e.Message + " (index:" + j + ")", 0);
+					LogText("FATAL ERROR: " + e.Message + " (index:" + j + ")", ErrorLevel.Critical);
 					finalResult = "Terminated with errors";
 					// The failing index is kept and quickSync is set so the next run picks up at
 					// this item instead of rescanning the folder.
@@ -614,7 +614,7 @@ namespace ValdeLor
 			}
 			catch (Exception e)
 			{
-				LogText("Unable to create task - " + e.Message, 0);
+				LogText("Unable to create task - " + e.Message, ErrorLevel.Critical);
 			}
 			try
 			{
@@ -661,7 +661,7 @@ namespace ValdeLor
 				}
 				catch (Exception e)
 				{
-					LogText("FATAL ERROR: " + e.Message, 0);
+					LogText("FATAL ERROR: " + e.Message, ErrorLevel.Critical);
 					finalResult = "Terminated with errors";
 					return false;
 				} 
@@ -674,7 +674,7 @@ namespace ValdeLor
 					Application.DoEvents();
 					if (IsClosing)
 					{
-						LogText("Synchronisation aborted by user", 0);
+						LogText("Synchronisation aborted by user", ErrorLevel.Critical);
 						finalResult = "Aborted by user";
 						return false;
 					}
@@ -686,7 +686,7 @@ namespace ValdeLor
 					} 
 					catch (Exception e)
 					{
-						LogText("FATAL ERROR: " + e.Message + " (index:" + j + ")", 0);
+						LogText("FATAL ERROR: " + e.Message + " (index:" + j + ")", ErrorLevel.Critical);
 						finalResult = "Terminated with errors";
 						// The failing index is kept and quickSync is set so the next run resumes
 						// at this item.
@@ -1003,7 +1003,7 @@ namespace ValdeLor
 			}
 			catch (Exception e)
 			{
-				LogText("Unable to create appointment - " + e.Message, 0);
+				LogText("Unable to create appointment - " + e.Message, ErrorLevel.Critical);
 			}
 			try
 			{

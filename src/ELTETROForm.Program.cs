@@ -698,7 +698,7 @@ namespace ValdeLor
             if (UserID == 0)
             {
                 // Get User's PC/username
-                SQL = "INSERT INTO Users (User, LastUpdated, LastUpdatedEvent, Rights) VALUES ('" + SystemPathString.ToUpper().Replace("'", "''") + "', #" + StaticSystem.UnassignedDate.ToString("MM/dd/yyyy HH:mm:ss") + "#, 0, '0122012122122')";
+                SQL = "INSERT INTO Users (User, LastUpdated, LastUpdatedEvent, Rights) VALUES ('" + SystemPathString.ToUpper().Replace("'", "''") + "', #" + StaticSystem.UnassignedDate.ToString("MM/dd/yyyy HH:mm:ss") + "#, 0, '" + UserDefaultRights + "')";
                 OLEDBAccess.ExecuteQuery(SQL);
                 // The new user's UID is the one this insert was given on this connection.
                 UserID = OLEDBAccess.GetSingleInt("SELECT @@IDENTITY");
@@ -776,7 +776,7 @@ namespace ValdeLor
                 {
                     MessageBox.Show(ex.Message, "Unable to open connection with Microsoft Outlook");
                 }
-                LogText("Unable to open connection with Microsoft Outlook.", 0);
+                LogText("Unable to open connection with Microsoft Outlook.", ErrorLevel.Critical);
                 ResultsToStatus("Terminated with error");
                 UnlockDB();
                 ClearUpConnection();
