@@ -426,23 +426,23 @@ namespace ValdeLor
 		}
 		private static void GetRights()
 		{
-			string str=System.Environment.MachineName+"/"+System.Environment.UserName;
+			string user=System.Environment.MachineName+"/"+System.Environment.UserName;
 			// Users are keyed as MACHINE/user. Rights is a string with one digit per right, read
 			// by position.
-			string user=OLEDBAccess.GetSingleString("SELECT Rights FROM Users WHERE User = '"+str.Replace("'","''")+"'");
-			userRights.Admin=GetSingleRight(user,0);
-			userRights.Create_contact=GetSingleRight(user,1);
-			userRights.Modify_contact=GetSingleRight(user,2);
-			userRights.Delete_contact=GetSingleRight(user,3);
-			userRights.Create_subfolder=GetSingleRight(user,4);
-			userRights.Create_email=GetSingleRight(user,5);
-			userRights.Delete_email=GetSingleRight(user,6);
-			userRights.Create_diary=GetSingleRight(user,7);
-			userRights.Modify_diary=GetSingleRight(user,8);
-			userRights.Delete_diary=GetSingleRight(user,9);
-			userRights.Create_task=GetSingleRight(user,10);
-			userRights.Modify_task=GetSingleRight(user,11);
-			userRights.Delete_task=GetSingleRight(user,12);
+			string rights=OLEDBAccess.GetSingleString("SELECT Rights FROM Users WHERE User = '"+user.Replace("'","''")+"'");
+			userRights.Admin=GetSingleRight(rights,0);
+			userRights.Create_contact=GetSingleRight(rights,1);
+			userRights.Modify_contact=GetSingleRight(rights,2);
+			userRights.Delete_contact=GetSingleRight(rights,3);
+			userRights.Create_subfolder=GetSingleRight(rights,4);
+			userRights.Create_email=GetSingleRight(rights,5);
+			userRights.Delete_email=GetSingleRight(rights,6);
+			userRights.Create_diary=GetSingleRight(rights,7);
+			userRights.Modify_diary=GetSingleRight(rights,8);
+			userRights.Delete_diary=GetSingleRight(rights,9);
+			userRights.Create_task=GetSingleRight(rights,10);
+			userRights.Modify_task=GetSingleRight(rights,11);
+			userRights.Delete_task=GetSingleRight(rights,12);
 		}
 		private static RightsValues GetSingleRight(string allrights,int index)
 		{
@@ -510,11 +510,11 @@ namespace ValdeLor
 				pos=this.cbLocation.Items.Count-1;
 			}
 			this.cbLocation.SelectedIndex=pos;
-			string ss=System.Environment.MachineName+"/"+System.Environment.UserName;
+			string user=System.Environment.MachineName+"/"+System.Environment.UserName;
 			OLEDBAccess.OpenConnection(CreateDir+"\\OutlookShare\\valdelor.mdb");
 			// The creator is added with the admin default rights. Their first digit is the admin
 			// right, so the Administer button is enabled right away.
-			OLEDBAccess.ExecuteQuery("INSERT INTO Users (User, LastUpdatedEvent, Rights) VALUES ('"+ss.Replace("'","''")+"', 0, '"+AdminDefaultRights+"')");
+			OLEDBAccess.ExecuteQuery("INSERT INTO Users (User, LastUpdatedEvent, Rights) VALUES ('"+user.Replace("'","''")+"', 0, '"+AdminDefaultRights+"')");
 			this.btnAdminister.Enabled=true;
 			MessageBox.Show("A database has been created on '"+CreateDir+"'.\n\nTo share information using this database, set all users to look for the database on '"+CreateDir+"'.");
 			btnCreateDatabase.Enabled=false;
@@ -570,12 +570,12 @@ namespace ValdeLor
 			string FullName="";
 			if (contact.FullName!=null)
 				FullName=contact.FullName;
-			bool employ=true;
+			bool GenerateFileAs=true;
 			// FileAs is generated only when the contact has none. With no first or last name it
 			// falls back to Company whatever the FileAs setting is.
 			if (contact.FileAs!=null && contact.FileAs!="")
-				employ=false;
-			if (employ)
+				GenerateFileAs=false;
+			if (GenerateFileAs)
 			{
 				if (FirstName=="" && LastName=="")
 					contact.FileAs=Company;

@@ -555,15 +555,15 @@ namespace ValdeLor
 			}
 
 			// Get the UID this insert was given on our connection, and store it on the item
-			int maxID = OLEDBAccess.GetSingleInt("SELECT @@IDENTITY");
+			int ID = OLEDBAccess.GetSingleInt("SELECT @@IDENTITY");
 			// The ID is stored on the item before Save, so the shared file carries the CWOSID
 			// property that other users read.
-			SetProperties(task.UserProperties, task.LastModificationTime, maxID);
+			SetProperties(task.UserProperties, task.LastModificationTime, ID);
 
 			// Write this resource to a file for other users to read
 			task.Save();
-			WriteTask(task, maxID);
-			return maxID;
+			WriteTask(task, ID);
+			return ID;
 		}
 
 		// Write actual file containing Outlook task item for other local users to read
@@ -954,13 +954,13 @@ namespace ValdeLor
 			}
 
 			// Get the UID this insert was given on our connection, and store it on the item
-			int maxID = OLEDBAccess.GetSingleInt("SELECT @@IDENTITY");
-			SetProperties(appoint.UserProperties, appoint.LastModificationTime, maxID);
+			int ID = OLEDBAccess.GetSingleInt("SELECT @@IDENTITY");
+			SetProperties(appoint.UserProperties, appoint.LastModificationTime, ID);
 
 			// Write this resource to a file for other users to read
 			appoint.Save();
-			WriteAppointment(appoint, maxID);
-			return maxID;
+			WriteAppointment(appoint, ID);
+			return ID;
 		}
 
 		// Write actual file containing Outlook appointment item for other local users to read

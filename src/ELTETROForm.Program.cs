@@ -299,10 +299,10 @@ namespace ValdeLor
                 // The old Admin flag is read into memory before its column is dropped, then turned
                 // into a Rights string: 'Y' gets AdminDefaultRights and anything else gets
                 // UserDefaultRights.
-                bool OpenConnection;
+                bool Success;
                 ArrayList arrAdmins = new ArrayList();
-                DataSet ds = OLEDBAccess.GetDataSet("SELECT * FROM Users", out OpenConnection);
-                if (!OpenConnection)
+                DataSet ds = OLEDBAccess.GetDataSet("SELECT * FROM Users", out Success);
+                if (!Success)
                 {
                     MessageBox.Show("Failed to update database. Please contact support@fabrikam.example for more details", "Failed to update");
                     return false;
@@ -787,13 +787,13 @@ namespace ValdeLor
 
             bool CreatedNewFolder = false;
             LogText("Checking for new folders to be synchronised - from other users...", 2);
-            bool OpenConnection;
+            bool Success;
             // Folders that other users created are flagged DoCreate = 'Y'. Rows are ordered by
             // SubOf, and GetFolder only finds parents already in arrFoldersToSync, including those
             // appended earlier in this loop. A row whose parent is not found is skipped on this
             // pass.
-            DataSet ds = OLEDBAccess.GetDataSet("SELECT * FROM FolderNames WHERE DoCreate = 'Y' ORDER BY SubOf", out OpenConnection);
-            if (OpenConnection)
+            DataSet ds = OLEDBAccess.GetDataSet("SELECT * FROM FolderNames WHERE DoCreate = 'Y' ORDER BY SubOf", out Success);
+            if (Success)
             {
                 for (int i = 0; i < ds.Tables[0].Rows.Count; i++)
                 {
@@ -904,9 +904,9 @@ namespace ValdeLor
                 // users at events 40 and 42, a contact deleted at 41 is kept and one deleted at 40
                 // is removed, together with its .dat file.
                 int MinLastSync = OLEDBAccess.GetSingleInt("SELECT MIN(LastUpdatedEvent) FROM Users");
-                OpenConnection = false;
-                ds = OLEDBAccess.GetDataSet("SELECT UID FROM Contacts WHERE Deleted > 0 AND Deleted <= " + MinLastSync.ToString(), out OpenConnection);
-                if (OpenConnection)
+                Success = false;
+                ds = OLEDBAccess.GetDataSet("SELECT UID FROM Contacts WHERE Deleted > 0 AND Deleted <= " + MinLastSync.ToString(), out Success);
+                if (Success)
                 {
                     for (int i = 0; i < ds.Tables[0].Rows.Count; i++)
                     {
