@@ -91,8 +91,7 @@ namespace ValdeLor
 				}
 				else
 				{
-					object omf=contact.Parent;
-					Outlook.MAPIFolder CurrentFolder=(Outlook.MAPIFolder)omf;
+					Outlook.MAPIFolder CurrentFolder=(Outlook.MAPIFolder)contact.Parent;
 					// Folders are compared by display name only, so same-named folders in
 					// different places count as the same folder.
 					if (CurrentFolder.Name != folder.Name)
@@ -128,15 +127,12 @@ namespace ValdeLor
 			string fs="";
 			string fv="";
 
-			DateTime dt=contact.Anniversary;
 			fs=fs+", Anniversary";
-			fv=fv+", #"+StaticSystem.ConvertToSQLDate(dt)+"#";
-			dt=contact.Birthday;
+			fv=fv+", #"+StaticSystem.ConvertToSQLDate(contact.Anniversary)+"#";
 			fs=fs+", Birthday";
-			fv=fv+", #"+StaticSystem.ConvertToSQLDate(dt)+"#";
-			int gen=(int)contact.Gender;
+			fv=fv+", #"+StaticSystem.ConvertToSQLDate(contact.Birthday)+"#";
 			fs=fs+", Gender";
-			fv=fv+", "+gen.ToString();
+			fv=fv+", "+((int)contact.Gender).ToString();
 			// Owner and Created are set only on insert. LastMod and Created both take thisEvent,
 			// the current sync event number, not a timestamp.
 			fs=fs+", LastMod, LastModBy, FolderID, Owner, Created";
@@ -146,8 +142,7 @@ namespace ValdeLor
 			{
 				// Substring(2) strips the leading ", " left by building each list with a separator
 				// in front.
-				string query="INSERT INTO Contacts ("+fs.Substring(2)+") VALUES ( "+fv.Substring(2)+")";
-				OLEDBAccess.ExecuteQuery(query);
+				OLEDBAccess.ExecuteQuery("INSERT INTO Contacts ("+fs.Substring(2)+") VALUES ( "+fv.Substring(2)+")");
 			}
 			// Takes the UID that the insert above gave on this connection, whatever other clients
 			// insert meanwhile.
@@ -177,12 +172,9 @@ namespace ValdeLor
 		private static string ModifyDatabaseContact(Outlook.ContactItem contact)
 		{
 			string fv="";
-			DateTime dt=contact.Anniversary;
-			fv=fv+", Anniversary = #"+StaticSystem.ConvertToSQLDate(dt)+"#";
-			dt=contact.Birthday;
-			fv=fv+", Birthday = #"+StaticSystem.ConvertToSQLDate(dt)+"#";
-			int gen=(int)contact.Gender;
-			fv=fv+", Gender = "+gen.ToString();
+			fv=fv+", Anniversary = #"+StaticSystem.ConvertToSQLDate(contact.Anniversary)+"#";
+			fv=fv+", Birthday = #"+StaticSystem.ConvertToSQLDate(contact.Birthday)+"#";
+			fv=fv+", Gender = "+((int)contact.Gender).ToString();
 			fv=fv+", LastMod = "+thisEvent.ToString()+", LastModBy = "+UserID.ToString();
 			int UID=StaticSystem.StrToInt(contact.User4);
 			try
@@ -204,8 +196,7 @@ namespace ValdeLor
 
 			if (fv!="")
 			{
-				string query="UPDATE Contacts SET "+fv.Substring(2)+" WHERE UID = "+UID.ToString();
-				OLEDBAccess.ExecuteQuery(query);
+				OLEDBAccess.ExecuteQuery("UPDATE Contacts SET "+fv.Substring(2)+" WHERE UID = "+UID.ToString());
 			}
 			return contact.FullName;
 		}
@@ -256,8 +247,7 @@ namespace ValdeLor
 					sync=SyncMode.Read;
 				str=str.Substring(pos);
 			}
-			aft=str;
-			aft=aft.TrimEnd(' ');
+			aft=str.TrimEnd(' ');
 			// Nodes with no bracketed folder are not shareable, so the check change is cancelled.
 			if (fol=="")
 			{
@@ -267,8 +257,7 @@ namespace ValdeLor
 			// Unchecking marks the node NOT SHARED and lets the uncheck go ahead.
 			if (e.Node.Checked)
 			{
-				str=bef+" [NOT SHARED]"+aft;
-				e.Node.Text=str;
+				e.Node.Text=bef+" [NOT SHARED]"+aft;
 				return;
 			}
 			if (aft.IndexOf("Email")>-1)
@@ -283,8 +272,7 @@ namespace ValdeLor
 						s1=" Read Only";
 					if (se.syncMode==SyncMode.Write)
 						s1=" Write Only";
-					str=bef+" ["+se.FolderSelected+"]"+s1+aft;
-					e.Node.Text=str;
+					e.Node.Text=bef+" ["+se.FolderSelected+"]"+s1+aft;
 					// Picking NOT SHARED in the dialog cancels the check, so the node stays
 					// unchecked.
 					if (se.FolderSelected=="NOT SHARED")
@@ -302,8 +290,7 @@ namespace ValdeLor
 				{
 					// Unlike the email branch, no space is put before "[", and the sync mode is
 					// dropped.
-					str=bef+"["+sh.FolderSelected+"]"+aft;
-					e.Node.Text=str;
+					e.Node.Text=bef+"["+sh.FolderSelected+"]"+aft;
 					if (sh.FolderSelected=="NOT SHARED")
 						e.Cancel=true;
 				}
@@ -343,8 +330,7 @@ namespace ValdeLor
 				nf=0;
 				for (int i=0;i<this.treeView1.Nodes.Count;i++)
 				{
-					TreeNode tn=treeView1.Nodes[i];
-					AddFoldersRecurse(ref nf, tn);
+					AddFoldersRecurse(ref nf, treeView1.Nodes[i]);
 				}
 				SetRegValue("NumFolders",nf.ToString());
 			}
@@ -375,8 +361,7 @@ namespace ValdeLor
 			}
 			for (int i=0;i<parentNode.Nodes.Count;i++)
 			{
-				TreeNode tn=parentNode.Nodes[i];
-				AddFoldersRecurse(ref foldnum, tn);
+				AddFoldersRecurse(ref foldnum, parentNode.Nodes[i]);
 			}
 		}
 		private string FullNodeString(TreeNode tn)
@@ -711,8 +696,7 @@ namespace ValdeLor
 			System.Security.Cryptography.CryptoStream cs=null;
 			try
 			{
-				Rijndael RM = Rijndael.Create();
-				ICryptoTransform tran=RM.CreateEncryptor(OLEDBAccess.GetKey(),OLEDBAccess.GetIV());
+				ICryptoTransform tran=Rijndael.Create().CreateEncryptor(OLEDBAccess.GetKey(),OLEDBAccess.GetIV());
 				if (tran==null)
 				{
 					LogText("Unable to access cryptotransform system.",ErrorLevel.Critical);
@@ -792,8 +776,7 @@ namespace ValdeLor
 			string FileName=ShareName+"\\OutlookShare\\"+(previous ? "prev" : "")+ID.ToString()+".dat";
 			try
 			{
-				Rijndael RM = Rijndael.Create();
-				ICryptoTransform tran=RM.CreateDecryptor(OLEDBAccess.GetKey(),OLEDBAccess.GetIV());
+				ICryptoTransform tran=Rijndael.Create().CreateDecryptor(OLEDBAccess.GetKey(),OLEDBAccess.GetIV());
 				using (System.IO.FileStream fs=new System.IO.FileStream(FileName,System.IO.FileMode.Open,System.IO.FileAccess.Read))
 				using (CryptoStream cs=new CryptoStream(fs,tran,CryptoStreamMode.Read))
 				using (System.IO.StreamReader sr=new System.IO.StreamReader(cs))

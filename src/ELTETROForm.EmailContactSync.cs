@@ -150,8 +150,6 @@ namespace ValdeLor
 								// already on Exchange - might change this later)
 								bool MergeLocal = false;
 
-								var itemTime = itemEmail.LastModificationTime;
-
 								// LastMod and lastCheckedEvent are event counters. For example,
 								// LastMod 42 with a last checked event of 40 means the row changed
 								// after this user's last sync. For emails, local edits are never
@@ -418,11 +416,9 @@ namespace ValdeLor
 
 			valueString = valueString + thisEvent + ", " + UserID + ", " + FolderNum + ", " + UserID + ", " + thisEvent;
 
-			string sqlString;
 			if (fieldString != "")
 			{
-				sqlString = "INSERT INTO Contacts (" + fieldString + ") VALUES ( " + valueString + ")";
-				OLEDBAccess.ExecuteQuery(sqlString);
+				OLEDBAccess.ExecuteQuery("INSERT INTO Contacts (" + fieldString + ") VALUES ( " + valueString + ")");
 			}
 			// The new UID is the one this insert was given on this connection, whatever other
 			// users insert meanwhile.
@@ -518,17 +514,15 @@ namespace ValdeLor
 				}
 			}
 
-			Outlook.MailItem retEmail;
 			try
 			{
-				retEmail = (Outlook.MailItem)objOutlook.CreateItemFromTemplate(ShareName + @"\OutlookShare\" + ID.ToString() + ".dat", folder);
+				return (Outlook.MailItem)objOutlook.CreateItemFromTemplate(ShareName + @"\OutlookShare\" + ID.ToString() + ".dat", folder);
 			}
 			catch (System.Exception)
 			{
 				LogText("Unable to create new mail ID #" + ID.ToString(), ErrorLevel.Critical);
 				return null;
 			}
-			return retEmail;
 		}
 
 		private static void DeleteEmailFromDatabase(int ID)
@@ -671,13 +665,11 @@ namespace ValdeLor
 								// already on Exchange - might change this later)
 								bool MergeLocal = false, MergeDB = false;
 
-								var itemTime = itemContact.LastModificationTime;
-
 								// The one second of slack keeps a contact saved within the same
 								// second as the last sync from counting as a local change. For
 								// example, a sync at 10:00:00 with an item stamped 10:00:01 gives
 								// no push, while 10:00:02 does.
-								if (itemTime > lastCheckedTime.AddSeconds(1))
+								if (itemContact.LastModificationTime > lastCheckedTime.AddSeconds(1))
 								{
 									// contact has changed locally since the last sync
 									MergeDB = true;

@@ -473,9 +473,8 @@ namespace ValdeLor
 							singleTask.Close(Outlook.OlInspectorClose.olDiscard);
 						}
 					}
-					catch(Exception e)
+					catch (Exception)
 					{
-						e.ToString();
 					}
 					// Forces release of COM references to Outlook items held by the runtime.
 					GC.Collect();
@@ -549,9 +548,7 @@ namespace ValdeLor
 			// Create the record content
 			if (dbFields != "")
 			{
-				string myQuery;
-				myQuery = "INSERT INTO Contacts (" + dbFields + ") VALUES ( " + dbValues + ")";
-				OLEDBAccess.ExecuteQuery(myQuery);
+				OLEDBAccess.ExecuteQuery("INSERT INTO Contacts (" + dbFields + ") VALUES ( " + dbValues + ")");
 			}
 
 			// Get the UID this insert was given on our connection, and store it on the item
@@ -578,15 +575,12 @@ namespace ValdeLor
 		// Modify task in database to match user's version
 		private static void ModifyDatabaseTask(Outlook.TaskItem task, int ID)
 		{
-			string myQuery;
-
 			// Only the change stamp is written to the database; the item content travels in the
 			// shared file rewritten below.
-			myQuery = "UPDATE Contacts SET " +
+			OLEDBAccess.ExecuteQuery("UPDATE Contacts SET " +
 				"LastMod = " + thisEvent + ", " +
 				"LastModBy = " + UserID + " " +
-				"WHERE UID = " + ID;
-			OLEDBAccess.ExecuteQuery(myQuery);
+				"WHERE UID = " + ID);
 			SetProperties(task.UserProperties, task.LastModificationTime, ID);
 
 			WriteTask(task, ID);
@@ -643,8 +637,7 @@ namespace ValdeLor
 			}
 
 			// Instead of opening normal task item, open as 'msg' file
-			Outlook.TaskItem createdTask = (Outlook.TaskItem)objOutlook.CreateItemFromTemplate(ShareName + "\\OutlookShare\\" + ID + ".dat", folder);
-			return createdTask;
+			return (Outlook.TaskItem)objOutlook.CreateItemFromTemplate(ShareName + "\\OutlookShare\\" + ID + ".dat", folder);
 		}
 
 		#endregion
@@ -948,9 +941,7 @@ namespace ValdeLor
 			// Create the record content
 			if (dbFields != "")
 			{
-				string myQuery;
-				myQuery = "INSERT INTO Contacts (" + dbFields + ") VALUES ( " + dbValues + ")";
-				OLEDBAccess.ExecuteQuery(myQuery);
+				OLEDBAccess.ExecuteQuery("INSERT INTO Contacts (" + dbFields + ") VALUES ( " + dbValues + ")");
 			}
 
 			// Get the UID this insert was given on our connection, and store it on the item
@@ -973,13 +964,10 @@ namespace ValdeLor
 		// Modify appointment in database to match user's version
 		private static void ModifyDatabaseAppointment(Outlook.AppointmentItem appoint, int ID)
 		{
-			string myQuery;
-
-			myQuery = "UPDATE Contacts SET " +
+			OLEDBAccess.ExecuteQuery("UPDATE Contacts SET " +
 				"LastMod = " + thisEvent + ", " +
 				"LastModBy = " + UserID + " " +
-				"WHERE UID = " + ID;
-			OLEDBAccess.ExecuteQuery(myQuery);
+				"WHERE UID = " + ID);
 			SetProperties(appoint.UserProperties, appoint.LastModificationTime, ID);
 
 			WriteAppointment(appoint, ID);
@@ -1031,8 +1019,7 @@ namespace ValdeLor
 			}
 
 			// Instead of opening normal appointment item, open as 'msg' file
-			Outlook.AppointmentItem createdAppoint = (Outlook.AppointmentItem)objOutlook.CreateItemFromTemplate(ShareName + "\\OutlookShare\\" + ID + ".dat", folder);
-			return createdAppoint;
+			return (Outlook.AppointmentItem)objOutlook.CreateItemFromTemplate(ShareName + "\\OutlookShare\\" + ID + ".dat", folder);
 		}
 
 		#endregion

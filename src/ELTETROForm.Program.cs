@@ -226,7 +226,6 @@ namespace ValdeLor
             string OSVersion = OLEDBAccess.GetSingleString("SELECT DataValue FROM Data WHERE DataName = 'OSVersion'");
             double OSVersionNumber = StaticSystem.StrToDouble(OSVersion);
             double ThisVersion = StaticSystem.StrToDouble(Version);
-            Update u;
 
             // The shared database was written by a newer version than this machine runs. This
             // machine updates itself and closes instead of touching the schema.
@@ -236,8 +235,7 @@ namespace ValdeLor
                 {
                     return false;
                 }
-                u = new Update();
-                u.DoUpdate();
+                new Update().DoUpdate();
                 return false;
             }
 
@@ -424,8 +422,7 @@ namespace ValdeLor
             string FilePath = Path.Combine(StaticSystem.GetCWD(), "ELTETRO_man.pdf");
             if (!File.Exists(FilePath))
             {
-                DialogResult result = MessageBox.Show("The help file for this software is not on your computer.\n\nWould you like to download it now?", "Help file not found", MessageBoxButtons.YesNo);
-                if (result == DialogResult.No)
+                if (MessageBox.Show("The help file for this software is not on your computer.\n\nWould you like to download it now?", "Help file not found", MessageBoxButtons.YesNo) == DialogResult.No)
                 {
                     return;
                 }
@@ -694,12 +691,10 @@ namespace ValdeLor
             {
                 ShortUserName = ShortUserName.Substring(slashloc + 1);
             }
-            string SQL;
             if (UserID == 0)
             {
                 // Get User's PC/username
-                SQL = "INSERT INTO Users (User, LastUpdated, LastUpdatedEvent, Rights) VALUES ('" + SystemPathString.ToUpper().Replace("'", "''") + "', #" + StaticSystem.UnassignedDate.ToString("MM/dd/yyyy HH:mm:ss") + "#, 0, '" + UserDefaultRights + "')";
-                OLEDBAccess.ExecuteQuery(SQL);
+                OLEDBAccess.ExecuteQuery("INSERT INTO Users (User, LastUpdated, LastUpdatedEvent, Rights) VALUES ('" + SystemPathString.ToUpper().Replace("'", "''") + "', #" + StaticSystem.UnassignedDate.ToString("MM/dd/yyyy HH:mm:ss") + "#, 0, '" + UserDefaultRights + "')");
                 // The new user's UID is the one this insert was given on this connection.
                 UserID = OLEDBAccess.GetSingleInt("SELECT @@IDENTITY");
                 LogText("New user '" + SystemPathString + "' added to database.", 2);
@@ -748,9 +743,6 @@ namespace ValdeLor
                     OLEDBAccess.ExecuteQuery("INSERT INTO Data (DataName, DataValue) VALUES ('LockTime', #" + DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss") + "#)");
                 }
             }
-
-            int LastMod = OLEDBAccess.GetSingleInt("SELECT MAX(LastMod) AS LMod FROM Contacts");
-            int LastSync = OLEDBAccess.GetSingleInt("SELECT LastUpdatedEvent FROM Users WHERE UID = " + UserID.ToString());
 
             if (StaticSystem.StrToBool(GetRegValue("FullUpdate")))
             {
@@ -893,8 +885,7 @@ namespace ValdeLor
             if (Finished && FromStart)
             {
                 LogText("Updaing user information on database...", 2);
-                SQL = "UPDATE Users SET LastUpdated = #" + DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss") + "#, LastUpdatedEvent = " + thisEvent.ToString() + " WHERE UID = " + UserID.ToString();
-                OLEDBAccess.ExecuteQuery(SQL);
+                OLEDBAccess.ExecuteQuery("UPDATE Users SET LastUpdated = #" + DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss") + "#, LastUpdatedEvent = " + thisEvent.ToString() + " WHERE UID = " + UserID.ToString());
             }
             // handle deletions
             if (OLEDBAccess.GetSingleString("SELECT DataValue FROM Data WHERE DataName = 'RemoveDeleted'") == "Y")

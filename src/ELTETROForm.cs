@@ -286,8 +286,7 @@ namespace ValdeLor
 		/// </summary>
 		private string GetNodeText(Outlook.MAPIFolder folder, ref bool IsChecked)
 		{
-			string FolderFullName = GetFolderFullName(folder);
-			FolderToShare FTS = GetShare(FolderFullName);
+			FolderToShare FTS = GetShare(GetFolderFullName(folder));
 
 			if (FTS == null)
 			{
@@ -435,8 +434,7 @@ namespace ValdeLor
 		{
 			cbLocation.Items.Clear();
 			cbNewLocation.Items.Clear();
-			NetResource n = new NetResource();
-			RecurseEnumNetwork(n);
+			RecurseEnumNetwork(new NetResource());
 		}
 
 		public void GetLocalDrives()
