@@ -291,20 +291,20 @@ namespace ValdeLor
 			// Set Created to one past the highest LastUpdatedEvent of any user, so restored
 			// contacts count as newer than every user's last synchronisation. For example, if that
 			// maximum is 41, Created becomes 42.
-			int n = 1 + OLEDBAccess.GetSingleInt("SELECT MAX(LastUpdatedEvent) AS LastEvent FROM USERS");
-			int Restored = OLEDBAccess.ExecuteQuery("UPDATE Contacts SET Deleted = 0, Created = " + n.ToString() + " WHERE Deleted > 0");
+			int NewCreated = 1 + OLEDBAccess.GetSingleInt("SELECT MAX(LastUpdatedEvent) AS LastEvent FROM USERS");
+			int Restored = OLEDBAccess.ExecuteQuery("UPDATE Contacts SET Deleted = 0, Created = " + NewCreated.ToString() + " WHERE Deleted > 0");
 			MessageBox.Show("Operation successful - " + Restored.ToString() + " deleted contact(s) restored.");
 		}
 
 		private void btnRemoveDeleted_Click(object sender, System.EventArgs e)
 		{
-			int h = OLEDBAccess.GetSingleInt("SELECT MAX(Deleted) FROM Contacts");
-			int n = OLEDBAccess.GetSingleInt("SELECT MIN(LastUpdatedEvent) FROM Users");
+			int NewestDeletion = OLEDBAccess.GetSingleInt("SELECT MAX(Deleted) FROM Contacts");
+			int OldestSync = OLEDBAccess.GetSingleInt("SELECT MIN(LastUpdatedEvent) FROM Users");
 			DialogResult Res;
 			// The extra warning appears when the newest deletion event is later than the oldest
 			// user's last synchronisation event. That user has not yet seen the deletion, so
 			// purging now lets their copy come back.
-			if(h > n){Res = MessageBox.Show("One or more items have been deleted since some users have synchronised OutlookShare. If you delete these items, they will re-appear on the database when the relevant users synchronise. To avoid this, you should synchronise all computers and then press 'Remove deleted items' again.\n\nAre you sure you want to permanently delete all items marked as deleted in the database?", "Confirm permanent delete", MessageBoxButtons.YesNo);}
+			if(NewestDeletion > OldestSync){Res = MessageBox.Show("One or more items have been deleted since some users have synchronised OutlookShare. If you delete these items, they will re-appear on the database when the relevant users synchronise. To avoid this, you should synchronise all computers and then press 'Remove deleted items' again.\n\nAre you sure you want to permanently delete all items marked as deleted in the database?", "Confirm permanent delete", MessageBoxButtons.YesNo);}
 			else{Res = MessageBox.Show("Are you sure you want to permanently delete all items marked as deleted in the database?", "Confirm permanent delete", MessageBoxButtons.YesNo);}
 			if(Res != DialogResult.Yes){return;}
 			//remove master files for deleted contacts
@@ -345,10 +345,10 @@ namespace ValdeLor
 			if(lvUsers.SelectedIndices.Count > 0)
 			{
 				ListViewItem Item = lvUsers.SelectedItems[0];
-				int NewID = StaticSystem.StrToInt(Item.SubItems[3].Text);
+				int SelectedID = StaticSystem.StrToInt(Item.SubItems[3].Text);
 				// An admin cannot delete the row whose ID matches their own UserID. Editing their
 				// own rights is still allowed.
-				btnDeleteUser.Enabled = (NewID != UserID);
+				btnDeleteUser.Enabled = (SelectedID != UserID);
 				btnEditRights.Enabled = true;
 			}
 			else{btnDeleteUser.Enabled = false; btnEditRights.Enabled = false;}
@@ -358,14 +358,14 @@ namespace ValdeLor
 		{
 			if(lvUsers.SelectedIndices.Count == 0){return;}
 			ListViewItem Item = lvUsers.SelectedItems[0];
-			int NewID = StaticSystem.StrToInt(Item.SubItems[3].Text);
+			int SelectedID = StaticSystem.StrToInt(Item.SubItems[3].Text);
 			string sUser = Item.SubItems[1].Text;
 			string sComp = Item.SubItems[0].Text;
 			if(MessageBox.Show("Are you sure you wish to delete user " + sUser + " on computer " + sComp + "\n\nIf this user re-synchronises, they will automatically be added again.", "Confirm delete", MessageBoxButtons.YesNo) == DialogResult.Yes)
 			{
 				// This removes only the Users row. A user who synchronises again is added back, as
 				// the prompt says.
-				OLEDBAccess.ExecuteQuery("DELETE FROM Users WHERE UID = " + NewID);
+				OLEDBAccess.ExecuteQuery("DELETE FROM Users WHERE UID = " + SelectedID);
 				LoadUsers();
 				// LoadUsers rebuilds the list with nothing selected, so both buttons are disabled
 				// to match.
@@ -378,12 +378,12 @@ namespace ValdeLor
 		{
 			if(lvUsers.SelectedIndices.Count == 0){return;}
 			ListViewItem Item = lvUsers.SelectedItems[0];
-			int NewID = StaticSystem.StrToInt(Item.SubItems[3].Text);
+			int SelectedID = StaticSystem.StrToInt(Item.SubItems[3].Text);
 			EditRights f = new EditRights();
 			// Pass the signed-in admin's ID on, so the rights dialog knows who is editing.
 			f.UserID = UserID;
 			// If the selected user's details cannot be loaded, the dialog is not shown.
-			if(!f.LoadDetails(NewID)){f.Dispose(); return;}
+			if(!f.LoadDetails(SelectedID)){f.Dispose(); return;}
 			if(f.ShowDialog() == DialogResult.OK)
 			{
 				LoadUsers();

@@ -187,12 +187,12 @@ namespace ValdeLor
 			for (int FolderCount = 1; FolderCount <= objNS.Folders.Count; FolderCount++)
 			{
 				bool FolderExists = false;
-				Outlook.MAPIFolder x = null;
+				Outlook.MAPIFolder StoreFolder = null;
 				try
 				{
 					// A store that cannot be opened is reported and skipped, and the rest are
 					// still listed.
-					x = objNS.Folders.Item(FolderCount);
+					StoreFolder = objNS.Folders.Item(FolderCount);
 					FolderExists = true;
 				}
 				catch (Exception ex)
@@ -203,27 +203,27 @@ namespace ValdeLor
 				{
 					if (ProVersion)
 					{
-						string DisplayName = x.Name;
+						string DisplayName = StoreFolder.Name;
 						bool IsChecked = false;
 
 						string ItemType = "";
 		
-						if (x.DefaultItemType == Outlook.OlItemType.olContactItem)
+						if (StoreFolder.DefaultItemType == Outlook.OlItemType.olContactItem)
 						{
 							ItemType = "Contact";
 						}
 						
-						if (x.DefaultItemType == Outlook.OlItemType.olMailItem)
+						if (StoreFolder.DefaultItemType == Outlook.OlItemType.olMailItem)
 						{
 							ItemType = "Email";
 						}
 						
-						if (x.DefaultItemType == Outlook.OlItemType.olAppointmentItem)
+						if (StoreFolder.DefaultItemType == Outlook.OlItemType.olAppointmentItem)
 						{
 							ItemType = "Diary";
 						}
 						
-						if (x.DefaultItemType == Outlook.OlItemType.olTaskItem)
+						if (StoreFolder.DefaultItemType == Outlook.OlItemType.olTaskItem)
 						{
 							ItemType = "Task";
 						}
@@ -233,31 +233,31 @@ namespace ValdeLor
 							// Only folders whose default item type is contact, mail, appointment
 							// or task get a sharing state and a type suffix. Any other folder
 							// shows its plain name.
-							DisplayName = GetNodeText(x, ref IsChecked) + " - " + ItemType;
+							DisplayName = GetNodeText(StoreFolder, ref IsChecked) + " - " + ItemType;
 						}
 						int MainNodeIndex = treeView1.Nodes.Add(new TreeNode(DisplayName, 0, 0));
 						treeView1.Nodes[MainNodeIndex].Checked = IsChecked;
 						// A top-level store is kept only if something beneath it is shareable. The
 						// store itself is not counted, because the recursion only looks at its
 						// children.
-						if (!LoadFoldersListRecurse(treeView1.Nodes[MainNodeIndex], x))
+						if (!LoadFoldersListRecurse(treeView1.Nodes[MainNodeIndex], StoreFolder))
 						{
 							treeView1.Nodes.RemoveAt(MainNodeIndex);
 						}
 					}
 					else
 					{
-						string DisplayName = x.Name;
+						string DisplayName = StoreFolder.Name;
 						bool IsChecked = false;
 												
 						// Without ProVersion, only contact folders are treated as shareable.
-						if (x.DefaultItemType == Outlook.OlItemType.olContactItem)
+						if (StoreFolder.DefaultItemType == Outlook.OlItemType.olContactItem)
 						{
-							DisplayName =GetNodeText(x, ref IsChecked);
+							DisplayName =GetNodeText(StoreFolder, ref IsChecked);
 						}
 						int MainNodeIndex = treeView1.Nodes.Add(new TreeNode(DisplayName, 0, 0));
 						treeView1.Nodes[MainNodeIndex].Checked = IsChecked;
-						if (!LoadFoldersListRecurse(treeView1.Nodes[MainNodeIndex], x))
+						if (!LoadFoldersListRecurse(treeView1.Nodes[MainNodeIndex], StoreFolder))
 						{
 							treeView1.Nodes.RemoveAt(MainNodeIndex);
 						}
@@ -363,31 +363,31 @@ namespace ValdeLor
 			for (int FolderCount = 1; FolderCount <= parentFolder.Folders.Count; FolderCount++)
 			{
 				bool IsFolderContact = false;
-				Outlook.MAPIFolder y = parentFolder.Folders.Item(FolderCount);
+				Outlook.MAPIFolder SubFolder = parentFolder.Folders.Item(FolderCount);
 
-				string DisplayName = y.Name;
+				string DisplayName = SubFolder.Name;
 				bool IsChecked = false;
 
 				if (ProVersion)
 				{
 					string ItemType = "";
 		
-					if (y.DefaultItemType == Outlook.OlItemType.olContactItem)
+					if (SubFolder.DefaultItemType == Outlook.OlItemType.olContactItem)
 					{
 						ItemType = "Contact";
 					}
 						
-					if (y.DefaultItemType == Outlook.OlItemType.olMailItem)
+					if (SubFolder.DefaultItemType == Outlook.OlItemType.olMailItem)
 					{
 						ItemType = "Email";
 					}
 						
-					if (y.DefaultItemType == Outlook.OlItemType.olAppointmentItem)
+					if (SubFolder.DefaultItemType == Outlook.OlItemType.olAppointmentItem)
 					{
 						ItemType = "Diary";
 					}
 						
-					if (y.DefaultItemType == Outlook.OlItemType.olTaskItem)
+					if (SubFolder.DefaultItemType == Outlook.OlItemType.olTaskItem)
 					{
 						ItemType = "Task";
 					}
@@ -396,11 +396,11 @@ namespace ValdeLor
 					{
 						IsContactFolderOrPrecedes = true;
 						IsFolderContact = true;
-						DisplayName = GetNodeText(y, ref IsChecked) + " - " + ItemType;
+						DisplayName = GetNodeText(SubFolder, ref IsChecked) + " - " + ItemType;
 					}
 					int MainNodeIndex = parentNode.Nodes.Add(new TreeNode(DisplayName, 0, 0));
 					parentNode.Nodes[MainNodeIndex].Checked = IsChecked;
-					if (!LoadFoldersListRecurse(parentNode.Nodes[MainNodeIndex], y))
+					if (!LoadFoldersListRecurse(parentNode.Nodes[MainNodeIndex], SubFolder))
 					{
 						if (!IsFolderContact)
 						{
@@ -410,15 +410,15 @@ namespace ValdeLor
 				}
 				else
 				{
-					if (y.DefaultItemType == Outlook.OlItemType.olContactItem)
+					if (SubFolder.DefaultItemType == Outlook.OlItemType.olContactItem)
 					{				
 						IsContactFolderOrPrecedes = true;
 						IsFolderContact = true;
-						DisplayName = GetNodeText(y, ref IsChecked);
+						DisplayName = GetNodeText(SubFolder, ref IsChecked);
 					}
 					int MainNodeIndex = parentNode.Nodes.Add(new TreeNode(DisplayName, 0, 0));
 					parentNode.Nodes[MainNodeIndex].Checked = IsChecked;
-					if (!LoadFoldersListRecurse(parentNode.Nodes[MainNodeIndex], y))
+					if (!LoadFoldersListRecurse(parentNode.Nodes[MainNodeIndex], SubFolder))
 					{
 						if (!IsFolderContact)
 						{
