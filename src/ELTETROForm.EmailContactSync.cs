@@ -103,9 +103,8 @@ namespace ValdeLor
 						// then find ID in database...
 						// if got to here, contact already has an OutlookShared ID
 						int j = 0;
-						// A linear search of arrDBItems. If nothing matches, dbi ends up holding
-						// the last element rather than null, so it must only be used when found is
-						// true.
+						// A linear search of arrDBItems. If nothing matches, the search leaves dbi
+						// on the last element, so the not-found branch below clears it.
 						bool found = false;
 
 						// look through current emails
