@@ -63,6 +63,7 @@ namespace ValdeLor
             {
                 if (checkLicence.ShowDialog() != DialogResult.OK)
                 {
+                    checkLicence.Dispose();
                     return false;
                 }
             }
