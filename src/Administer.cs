@@ -236,6 +236,8 @@ namespace ValdeLor
 			DataSet DS = OLEDBAccess.GetDataSet("SELECT * FROM Users", out Success);
 			if(Success == false)
 			{
+				// Closing writes no settings back now: on the first load the checkbox was never read.
+				this.Closed -= new System.EventHandler(this.Administer_Closed);
 				MessageBox.Show("Unable to retrieve users list.", "Database error");
 				Close();
 				return;
@@ -275,7 +277,7 @@ namespace ValdeLor
 
 		/// <summary>
 		/// The setting is written every time the window closes, even when the checkbox was not
-		/// changed.
+		/// changed; a failed users query takes this handler off first.
 		/// </summary>
 		private void Administer_Closed(object sender, System.EventArgs e)
 		{

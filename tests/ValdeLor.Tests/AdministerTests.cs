@@ -204,6 +204,7 @@ namespace ValdeLor.Tests
 			Application.ThreadException -= caught;
 			Assert.Null(thrown);
 			Assert.Equal(new[] { "Database error" }, Office.Shown);
+			Assert.Equal("Y", Office.Single("SELECT DataValue FROM Data WHERE DataName = 'RemoveDeleted'"));
 		}
 
 		[Fact]
