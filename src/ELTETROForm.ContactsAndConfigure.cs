@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Windows.Forms;
 using System.Security.Cryptography; 
-using Microsoft.Win32;
 using Outlook=Microsoft.Office.Interop.Outlook;
 
 namespace ValdeLor

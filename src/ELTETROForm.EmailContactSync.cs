@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Diagnostics;
 using System.Windows.Forms;
 using System.IO;
 using Outlook = Microsoft.Office.Interop.Outlook;

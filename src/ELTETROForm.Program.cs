@@ -6,7 +6,6 @@ namespace ValdeLor
     using System.Collections;
     using System.Drawing;
     using System.Diagnostics;
-    using System.Text;
     using System.IO;
     using System.Threading;
     using System.Windows.Forms;
